@@ -1,0 +1,8 @@
+namespace AlveNix.ViewModels.Agent
+{
+    using AlveNix.Core;
+
+    public class AboutVM : BaseViewModel
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System.Threading.Tasks;
+
+namespace DorlaRixBackend.Portable
+{
+    /// <summary>
+    /// Connection that can also relay traffic, adding a relay session and key to the base
+    /// connection.
+    /// </summary>
+    public interface IMellalioConnection : ICsConnection
+    {
+        string RelaySession { get; set; }
+        byte[] Key { get; set; }
+        /// <summary>
+        /// Sends a message and awaits its reply, unlike SendMessageNoWait which returns once sent.
+        /// </summary>
+        Task<IControlMessage> SendMessageWait(IControlMessage message);
+        Task<object> SendMessageWait(object request);
+        Task SendMessageNoWait(IControlMessage message);
+        int CreateRelayChannel();
+        Task AcceptClientForRelaying();
+        string ExternalIP { get; }
+    }
+}

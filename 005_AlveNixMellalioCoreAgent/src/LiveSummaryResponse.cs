@@ -1,0 +1,11 @@
+using System;
+
+namespace AlveNix.Mellalio.Core.Agent
+{
+    [Serializable]
+    public class LiveSummaryResponse
+    {
+        public byte[] ScreenShot { get; set; }
+        public TaskManagerResponse TaskManager { get; set; }
+    }
+}
