@@ -10,9 +10,9 @@ namespace DorlaRixBackend.Portable
         Settings,
         LoginSession,
         LoginSessionRenewal,
-        Connection,
+        CommunicationsStateChanged,
         UnreadAlertCount,
-        Auditing
+        AgentAuditStateChanged
     }
 
     /// <summary>
