@@ -233,3 +233,153 @@ public enum deviceOsType {
     
     Android,
 }
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class deviceDto {
+    
+    public long id;
+    
+    public string hostname;
+    
+    public string description;
+    
+    public string lastUser;
+    
+    public string sessionId;
+    
+    public bool privacyOn;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class profileDto {
+    
+    public string name;
+    
+    public string uid;
+    
+    public deviceDto[] favourites;
+    
+    public deviceDto[] devices;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class searchResultDto {
+    
+    public profileDto[] profiles;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class variableDto {
+    
+    public string name;
+    
+    public string value;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class jobVariableDto {
+    
+    public string name;
+    
+    public string value;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class componentDto {
+    
+    public string uid;
+    
+    public string name;
+    
+    public string description;
+    
+    public byte[] iconImage;
+    
+    public componentVariableDto[] inputVariables;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class componentVariableDto {
+    
+    public string name;
+    
+    public string description;
+    
+    public string type;
+    
+    public string defaultVal;
+    
+    public bool direction;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class monitorAlertDto {
+    
+    public string uid;
+    
+    public long deviceId;
+    
+    public string monitorDescription;
+    
+    public string profileName;
+    
+    public string deviceName;
+    
+    public string deviceDescription;
+    
+    public string operationSystem;
+    
+    public string model;
+    
+    public string lastUser;
+    
+    public bool responded;
+    
+    public DateTime triggered;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class globalSetting {
+    
+    public string name;
+    
+    public string value;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class tunnelRequestDto {
+    
+    public Guid deviceSessionId;
+    
+    public string protocolHeader;
+}
+
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ws.cs.alvenix.com/")]
+[GeneratedCodeAttribute("wsdl", "4.0.30319.1")]
+[SerializableAttribute()]
+public partial class tunnelResponseDto {
+    
+    public string secureTunnelAddress;
+    
+    public string sessionId;
+}
