@@ -204,7 +204,9 @@ namespace AlveNix.Mellalio.Core.Agent
                         }
                     }
 
-                    if (!isNewBufferSet)
+                    // A variable-length piece is already decrypted into its own region, so the
+                    // next piece is read into the same reserved region.
+                    if (!isNewBufferSet && (readingSize || !VarLengthPacket))
                     {
                         currentOffset += read;
                     }

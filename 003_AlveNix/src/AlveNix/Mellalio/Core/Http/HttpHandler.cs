@@ -23,6 +23,7 @@ namespace AlveNix.Mellalio.Core.Http
       bool? isRequest = null;
 
       _contentLengthHeader = null;
+      _content = null;
 
       _unknownRequestHeaders = new Dictionary<string, string>();
 

@@ -1,7 +1,4 @@
 using System;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 
 namespace AlveNix.Mellalio.Core.XmlRpc {
 	/// <summary>

@@ -184,6 +184,10 @@ namespace AlveNix.Mellalio.Core.XmlRpc
 		//     The return value.
 		public object retVal;
 
+		// Set when the response is a fault; Fault then holds its code and text.
+		public bool IsFault;
+		public Fault Fault;
+
 		// Summary:
 		//     Create an empty XmlRpcResponse.
 		public XmlRpcResponse() {
