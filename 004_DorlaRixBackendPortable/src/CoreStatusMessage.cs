@@ -10,9 +10,13 @@ namespace DorlaRixBackend.Portable
         Settings,
         LoginSession,
         LoginSessionRenewal,
-        CommunicationsStateChanged,
+        Connection,
         UnreadAlertCount,
-        AgentAuditStateChanged
+        Auditing,
+        AlertUpdateSucceeded,
+        SettingsSaved = Settings,
+        CommunicationsStateChanged = Connection,
+        AgentAuditStateChanged = Auditing
     }
 
     /// <summary>

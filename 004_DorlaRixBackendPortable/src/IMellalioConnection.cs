@@ -1,3 +1,5 @@
+using System;
+using System.Net;
 using System.Threading.Tasks;
 
 namespace DorlaRixBackend.Portable
@@ -19,5 +21,13 @@ namespace DorlaRixBackend.Portable
         int CreateRelayChannel();
         Task AcceptClientForRelaying();
         string ExternalIP { get; }
+        string Name { get; set; }
+        event EventHandler Disconnected;
+        string VncTunnelDns { get; set; }
+        string VncPassword { get; set; }
+        /// <summary>
+        /// Logs in to the device with the given session through the tunnel at endPoint.
+        /// </summary>
+        Task Login(DnsEndPoint endPoint, string session);
     }
 }

@@ -37,6 +37,10 @@ namespace DorlaRixBackend.Portable
         /// </summary>
         string ControlChannelDNS { get; set; }
         /// <summary>
+        /// Port of the control channel
+        /// </summary>
+        int Port { get; set; }
+        /// <summary>
         /// DNS for the standard web service (User login, Get profiles, etc.)
         /// </summary>
         string WebServiceDNS { get; set; }
@@ -56,6 +60,18 @@ namespace DorlaRixBackend.Portable
         /// Time of the last audit
         /// </summary>
         DateTime LastAudit { get; set; }
+        /// <summary>
+        /// User agent sent when logging in to the control channel
+        /// </summary>
+        string UserAgent { get; }
+        /// <summary>
+        /// Device type reported when registering for push notifications
+        /// </summary>
+        string StatusFiresDeviceType { get; set; }
+        /// <summary>
+        /// Host (and port) of the API server that takes push registrations
+        /// </summary>
+        string GetApiserver { get; set; }
         /// <summary>
         /// Returns whether or not this settings object is valid
         /// </summary>

@@ -114,6 +114,7 @@ namespace AlveNix.ViewModels.Agent
                 int port;
 
                 this.Parse(cc, out cc, out port);
+                this.settings.Port = port;
             }
 
             this.settings.ControlChannelDNS = cc;

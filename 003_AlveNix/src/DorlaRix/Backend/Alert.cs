@@ -84,6 +84,14 @@ namespace DorlaRix.Backend
 
 		public bool Resolved { get; set; }
 
+		/// <summary>
+		/// Takes the resolved state the server reports.
+		/// </summary>
+		public void Update (bool resolved)
+		{
+			Resolved = resolved;
+		}
+
 		#endregion
 	}
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using DorlaRixBackend.Portable;
 using MvvmCross.Platform;
-using AlveNix.Assets.Mobile.Helpers;
 
 namespace DorlaRix.Backend
 {

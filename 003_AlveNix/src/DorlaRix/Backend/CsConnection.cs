@@ -84,9 +84,9 @@ namespace DorlaRix.Backend
 				XmlRpcStruct startLoginStruct = new XmlRpcStruct();
 				startLoginStruct.Add(Mellalio2SlaveProtocol.KEY_SERVICE_COMM_TYPE, (int)this.CommsType);
 				uint deviceId;
-				// If DeviceId is missing or not a valid uint, TryParse leaves deviceId at 0 and
+				// If DeviceUID is missing or not a valid uint, TryParse leaves deviceId at 0 and
 				// that value is sent.
-				uint.TryParse(settings.DeviceId, out deviceId);
+				uint.TryParse(settings.DeviceUID, out deviceId);
 				startLoginStruct.Add(Mellalio2SlaveProtocol.KEY_DEVICE_TERMINAL_ID, deviceId);
 				// The start-login message is built without startLoginStruct, so that struct does
 				// not reach the server here.
@@ -96,7 +96,7 @@ namespace DorlaRix.Backend
 					throw new Exception("No response received");
 
 				XmlRpcStruct loginStruct = new XmlRpcStruct();
-				loginStruct.Add(Mellalio2SlaveProtocol.KEY_CUSTOMER_PWORD,settings.Key);
+				loginStruct.Add(Mellalio2SlaveProtocol.KEY_CUSTOMER_PWORD,settings.AccountUID);
 				loginStruct.Add(Mellalio2SlaveProtocol.KEY_USERAGENT,settings.UserAgent);
 
 				// Lets subclasses add their own fields before the login message is built.
@@ -110,12 +110,12 @@ namespace DorlaRix.Backend
 				// A fault reply is raised as a bad-login exception carrying the server's fault
 				// text.
 				if(response.IsFault) {
-					throw new XmlRpcBadLoginException("login failed:" + response.Fault.FaultString);
+					throw new XmlRpcBadLoginException("login failed:" + response.Fault.faultString);
 				}
 
 				// The first response parameter must be a struct; any other type throws
 				// InvalidCastException here and is handled by the catch below.
-				responseStruct = (XmlRpcStruct)response.MethodResponse.Params[0].Value;
+				responseStruct = (XmlRpcStruct)response.retVal;
 
 				ReadHandshake();
 

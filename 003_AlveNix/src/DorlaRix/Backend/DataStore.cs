@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using DorlaRixBackend.Portable;
 using MvvmCross.Plugins.Messenger;
 using SQLite;
-using DorlaRix.Backend.Mvx.Messages;
 
 namespace DorlaRix.Backend
 {

@@ -8,7 +8,6 @@ using AlveNix.Mellalio.Core;
 using AlveNix.Mellalio.Core.Agent;
 using AlveNix.Mellalio.Core.Messaging;
 using AlveNix.Mellalio.Core.Util;
-using AlveNix.MellalioLinqHelper;
 using DorlaRixBackend.Portable;
 using MvvmCross.Platform;
 using MvvmCross.Platform.Core;
@@ -450,6 +449,17 @@ namespace DorlaRix.Backend
         {
             TaskManagerResponse returnedMessage = await connection.SendMessageWait(new TaskManagerRequest()) as TaskManagerResponse;
             return returnedMessage;
+        }
+
+        private string GetSessionId(tunnelResponseDto tunnelResponse)
+        {
+            return tunnelResponse.sessionId;
+        }
+
+        private void connection_Disconnected(object sender, EventArgs e)
+        {
+            connection = null;
+            this.PublishMethod<Device, bool>(() => this.IsConnected);
         }
 
         private async Task Audit()

@@ -1,14 +1,10 @@
 using System;
-using fastJSON;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using AlveNix.Mellalio.Core.Http;
 using AlveNix.Mellalio.Core.Agent;
 using Serilog;
-using Serilog.Sinks.AdbTcp;
 using AlveNix.Mellalio.Core.XmlRpc;
-using System.Runtime.Remoting;
-using System.Runtime.Remoting.Messaging;
 using System.Threading.Tasks;
 using DorlaRixBackend.Portable;
 using AlveNix.Mellalio.Core.Communications;

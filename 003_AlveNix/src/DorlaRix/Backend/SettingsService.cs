@@ -31,6 +31,9 @@ namespace DorlaRix.Backend
 			LastLogin = result.LastLogin;
 			DeviceUID = result.DeviceUID ?? string.Empty;
 			ControlChannelDNS = result.ControlChannelDNS ?? string.Empty;
+			Port = result.Port;
+			StatusFiresDeviceType = result.StatusFiresDeviceType ?? string.Empty;
+			GetApiserver = result.GetApiserver ?? string.Empty;
 			WebServiceDNS = result.WebServiceDNS ?? string.Empty;
 			MdmURL = result.MdmURL ?? string.Empty;
 			PushToken = result.PushToken ?? string.Empty;
@@ -61,6 +64,8 @@ namespace DorlaRix.Backend
 
 		public string ControlChannelDNS { get; set; }
 
+		public int Port { get; set; }
+
 		public string WebServiceDNS { get; set; }
 
 		public string MdmURL { get; set; }
@@ -70,6 +75,16 @@ namespace DorlaRix.Backend
 		public DateTime LastAudit { get; set; }
 
 		public string UserName { get; set; }
+
+		public string UserAgent {
+			get {
+				return "AlveNix/" + typeof(SettingsService).Assembly.GetName ().Version;
+			}
+		}
+
+		public string StatusFiresDeviceType { get; set; }
+
+		public string GetApiserver { get; set; }
 
 		/// <summary>
 		/// Settings count as valid only when account, profile and control channel are all
@@ -89,6 +104,9 @@ namespace DorlaRix.Backend
 				AccountName = AccountName,
 				AccountUID = AccountUID,
 				ControlChannelDNS = ControlChannelDNS,
+				Port = Port,
+				StatusFiresDeviceType = StatusFiresDeviceType,
+				GetApiserver = GetApiserver,
 				DeviceUID = DeviceUID,
 				LastLogin = LastLogin,
 				ProfileName = ProfileName,
@@ -109,7 +127,7 @@ namespace DorlaRix.Backend
 			return connection.UpdateAsync (updated).ContinueWith (t => {
 				// assume that if update failed, there is no record
 				if (t.Result == 0) {
-					connection.InsertAsync (updated);
+					connection.InsertAsync (updated).Wait ();
 				}
 			}
 			);
@@ -146,6 +164,8 @@ namespace DorlaRix.Backend
 
 			public string ControlChannelDNS { get; set; }
 
+			public int Port { get; set; }
+
 			public string WebServiceDNS { get; set; }
 
 			public string MdmURL { get; set; }
@@ -155,6 +175,10 @@ namespace DorlaRix.Backend
 			public DateTime LastAudit { get; set; }
 
 			public string UserName { get; set; }
+
+			public string StatusFiresDeviceType { get; set; }
+
+			public string GetApiserver { get; set; }
 		}
 
 		#endregion SQLiteTableDefs

@@ -1,0 +1,17 @@
+namespace DorlaRix.Backend.Net
+{
+	/// <summary>
+	/// Member names of the structs exchanged when logging in to the control channel.
+	/// </summary>
+	internal static class Mellalio2SlaveProtocol
+	{
+		public const string METHOD_STARTLOGIN = "startlogin";
+		public const string METHOD_LOGIN = "login";
+		public const string KEY_SERVICE_COMM_TYPE = "servicecommtype";
+		public const string KEY_DEVICE_TERMINAL_ID = "deviceterminalid";
+		public const string KEY_CUSTOMER_PWORD = "customerpword";
+		public const string KEY_USERAGENT = "useragent";
+		public const string KEY_SESSION = "session";
+		public const string KEY_WSADDRESS = "wsaddress";
+	}
+}
