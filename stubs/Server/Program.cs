@@ -1,6 +1,7 @@
 // Stand-in for the far side of the agent and the console: its SOAP web service (/ws, with GET /state and /admin on the
-// same port) and its HTTPS push registration endpoint (api port), on 127.0.0.1, logging each request it serves.
-// Usage: Server --ws-port 5000 --api-port 5001 [--data data.json]; port 0 binds a free port.
+// same port), its HTTPS push registration endpoint (api port) and its TLS control channel (cc port), on 127.0.0.1,
+// logging each request it serves.
+// Usage: Server --ws-port 5000 --api-port 5001 --cc-port 5002 [--data data.json]; port 0 binds a free port.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,8 +48,11 @@ namespace Server
             app.WaitForShutdown();
         }
 
+        internal ControlChannel ControlChannel { get; set; }
+
         public void Dispose()
         {
+            ControlChannel?.Dispose();
             app.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)app).Dispose();
         }
@@ -101,6 +105,8 @@ namespace Server
             app.MapPost("/admin/alert", (StoredAlert alert) => Admin("alert " + alert.uid, state, () => state.alerts.Add(alert)));
 
             app.StartAsync().GetAwaiter().GetResult();
+            host.ControlChannel = new ControlChannel(port("cc-port"), certificate, state, () => host.WebServiceAddress);
+            host.Ports["cc-port"] = host.ControlChannel.Port;
             foreach (var listener in listeners)
             {
                 host.Ports[listener.Key] = listener.Value.IPEndPoint.Port;

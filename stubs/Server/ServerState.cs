@@ -1,5 +1,6 @@
 // Stand-in for the far side's data: what its web service serves (loaded from a JSON file) and what it was sent (kept in memory).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -39,6 +40,7 @@ namespace Server
         internal static readonly JsonSerializerOptions Json = new JsonSerializerOptions { IncludeFields = true, PropertyNameCaseInsensitive = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         public List<string> sessions = new List<string>();
+        public List<string> accounts = new List<string>();
         public List<profileDto> profiles = new List<profileDto>();
         public List<StoredAlert> alerts = new List<StoredAlert>();
         public List<componentDto> components = new List<componentDto>();
@@ -50,6 +52,8 @@ namespace Server
         public List<Location> locations = new List<Location>();
         public List<Dictionary<string, string>> pushRegistrations = new List<Dictionary<string, string>>();
         public List<Tunnel> tunnels = new List<Tunnel>();
+        public List<Hashtable> logins = new List<Hashtable>();
+        public List<Hashtable> audits = new List<Hashtable>();
 
         public static ServerState Load(string path)
         {
@@ -72,6 +76,8 @@ namespace Server
                 locations,
                 pushRegistrations,
                 tunnels,
+                logins,
+                audits,
             };
         }
     }

@@ -18,6 +18,14 @@ namespace DorlaRix.Backend
 			return sslStream;
 		}
 
+		/// <summary>
+		/// The host Connect () goes to.
+		/// </summary>
+		protected string Host {
+			get { return host; }
+			set { host = value; }
+		}
+
 		protected IDeviceHostName HostName {
 			get { return hostName; }
 		}

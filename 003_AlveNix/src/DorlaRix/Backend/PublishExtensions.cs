@@ -16,6 +16,11 @@ namespace DorlaRix.Backend
 			Mvx.Resolve<IMvxMessenger> ().Publish (new CoreStatusMessage (sender, coreStatus));
 		}
 
+		public static void PublishMethod<T> (this object sender, CoreStatusType coreStatus, T option)
+		{
+			Mvx.Resolve<IMvxMessenger> ().Publish (new CoreOptionStatusMessage<T> (sender, coreStatus, option));
+		}
+
 		public static void PublishMethod<TSender, T> (this TSender sender, Expression<Func<T>> property)
 		{
 			var name = ((MemberExpression)property.Body).Member.Name;
