@@ -19,7 +19,7 @@ namespace AlveNix.Tests
 
         static TestHost()
         {
-            Directory.CreateDirectory(Home);
+            Directory.CreateDirectory(Path.Combine(Home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Home);
             Mvx.RegisterSingleton<IMvxLifetime>(new MvxLifetimeMonitor());
             new PluginLoader().EnsureLoaded();
