@@ -148,6 +148,7 @@ namespace AlveNix.Tests
             var alerts = backend.GetAlertsAsync(null, false).Result.ToList();
             Assert.Equal(new[] { "alert-2001-service", "alert-1001-cpu", "alert-1001-disk" }, alerts.Select(a => a.Uid));
             Assert.Equal(3, db.Table<Alert>().CountAsync().Result);
+            Assert.Equal("alert-1001-cpu", backend.GetAlert("alert-1001-cpu").Uid);
             Assert.Equal(2, backend.GetAlertsUnreadCount(backend.GetDevice(1001)).Result);
             var alert = (Alert)alerts[1];
             alert.Read = true;

@@ -265,6 +265,7 @@ namespace DorlaRix.Backend
             Task<List<Alert>> localAlertsTask = db.Table<Alert>().ToListAsync();
 
             var alertsResult = await localAlertsTask;
+            this.alerts = alertsResult;
 
             ////If the local store is NOT empty and we're only updating resolved alerts, 
             ////then just return it as there won't be any new alerts added as part of a resolved update
@@ -315,6 +316,7 @@ namespace DorlaRix.Backend
           
             // The table is read again so the result reflects what the insert-or-replace stored.
             var newAlertsResult = await db.Table<Alert>().ToListAsync();
+            this.alerts = newAlertsResult;
 
             return device == null ? 
 
