@@ -4,9 +4,7 @@ using MvvmCross.Platform;
 using MvvmCross.Platform.Droid;
 using AlveNix.ViewModels.Agent;
 using Java.Lang;
-using AlveNix.Net;
 using AlveNix.ViewModels;
-using DorlaRix.Messaging;
 using DorlaRixBackend.Portable;
 using IPlatformInformation = DorlaRixBackend.Portable.IPlatformInformation;
 

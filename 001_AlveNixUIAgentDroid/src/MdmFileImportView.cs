@@ -7,7 +7,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using AlveNix.ViewModels.Agent;
-using CsPushService;
 using MvvmCross.Core;
 using MvvmCross.Droid.Views;
 using Environment = System.Environment;

@@ -6,7 +6,6 @@ using Android.Content;
 using Android.OS;
 using Android.Runtime;
 using Java.Net;
-using DorlaRix.Messaging;
 using DorlaRixBackend.Portable;
 
 namespace AlveNix.UI.Agent.Droid
