@@ -1,0 +1,144 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.App.Admin;
+using Android.Content;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using AlveNix.UI.Agent.Droid;
+using AlveNix.ViewModels.Agent;
+using DorlaRix.Backend;
+using DorlaRixBackend.Portable;
+using MvvmCross.Droid.Platform;
+using MvvmCross.Droid.Views;
+using MvvmCross.Platform;
+using MvvmCross.Platform.Core;
+using MvvmCross.Plugins.Messenger;
+using Xunit;
+
+namespace AlveNix.Tests
+{
+    /// <summary>
+    /// The agent as the app starts it: its Setup, the launcher, and each activity it starts
+    /// (kept in Started); settings start unenrolled, admin off and no push token.
+    /// </summary>
+    public class AgentViewModelTests
+    {
+        private const string Profile = "6f1c2b0e-3d4a-4b5c-9d8e-7f6a5b4c3d2e";
+        private const string Json = "{\"account.name\":\"Acme\",\"account.uid\":\"acc-1\",\"profile.name\":\"Phones\",\"profile.uid\":\"" + Profile
+            + "\",\"ws.address\":\"http://127.0.0.1:5000/ws\",\"mdm.url\":\"http://127.0.0.1/mdm\",\"cc.address\":\"127.0.0.1 : 4443\"}";
+
+        private static readonly List<Activity> Started = new List<Activity>();
+        private static readonly Application App = new Application();
+
+        static AgentViewModelTests()
+        {
+            TestHost.Init();
+            MvxAndroidSetupSingleton.EnsureSingletonAvailable(App).EnsureInitialized();
+            // No UI thread here: main-thread work runs where it is asked for.
+            Mvx.RegisterSingleton<IMvxMainThreadDispatcher>(new MvxMainThreadDispatcher());
+            AndroidHost.StartActivityHandler = intent => Started.Add(AndroidHost.LaunchActivity(intent.ComponentType, intent));
+        }
+
+        public AgentViewModelTests()
+        {
+            var settings = Settings;
+            settings.AccountUID = settings.ProfileUID = settings.ControlChannelDNS = settings.PushToken = string.Empty;
+            Dpm.SetAdminActive(MdmComponent, false);
+            ((ExternalConnectedDependencyService)Mvx.Resolve<IExternalConnectedDependency>()).SetPushActivated(false);
+            Started.Clear();
+        }
+
+        private static ISettings Settings => Mvx.Resolve<ISettings>();
+
+        private static DevicePolicyManager Dpm => (DevicePolicyManager)App.GetSystemService(Context.DevicePolicyService);
+
+        private static ComponentName MdmComponent => new ComponentName(App, Java.Lang.Class.FromType(typeof(MdmReceiver)));
+
+        private static HomeView StartHome()
+        {
+            AndroidHost.LaunchActivity(typeof(SplashScreen), new Intent());
+            return Assert.IsType<HomeView>(Started.Last());
+        }
+
+        private static View ViewOf(Activity activity, int id) => activity.FindViewById(id);
+
+        [Fact]
+        public void EnroleStoresTheEnrolmentSavesItAndRaisesIsEnroled()
+        {
+            var service = Mvx.Resolve<IEnrolementService>();
+            var raised = new List<string>();
+            service.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            service.Enrole(Json, false).Wait();
+
+            Assert.Equal(new[] { "IsEnroled" }, raised);
+            Assert.True(service.IsEnroled);
+            var uid = new DeviceUidCreator(Mvx.Resolve<IPlatformInformation>()).Generate(new Guid(Profile));
+            Assert.NotEqual(uid, new DeviceUidCreator(Mvx.Resolve<IPlatformInformation>()).Generate(Guid.NewGuid()));
+            foreach (var settings in new[] { Settings, new SettingsService(new DatabaseService()) })
+            {
+                Assert.Equal(("Acme", "acc-1", "Phones", Profile), (settings.AccountName, settings.AccountUID, settings.ProfileName, settings.ProfileUID));
+                Assert.Equal(("http://127.0.0.1:5000/ws", "http://127.0.0.1/mdm"), (settings.WebServiceDNS, settings.MdmURL));
+                Assert.Equal(("127.0.0.1", 4443, uid), (settings.ControlChannelDNS, settings.Port, settings.DeviceUID));
+            }
+        }
+
+        [Fact]
+        public void EnroleRefusesBadUnsignedAndUntrustedData()
+        {
+            var service = Mvx.Resolve<IEnrolementService>();
+            string Refusal(string data, bool signed) => Assert.Throws<ApplicationException>(() => service.Enrole(data, signed).GetAwaiter().GetResult()).Message;
+
+            Assert.Equal("The enrolment data is not valid.", Refusal("{ not json", false));
+            Assert.Equal("The enrolment data could not be read.", Refusal(Json, true));
+            var signature = Convert.ToBase64String(Enumerable.Range(0, 256).Select(i => (byte)(i * 7 + 1)).ToArray());
+            Assert.Equal("The enrolment data cannot be trusted.", Refusal(signature + "\n" + Json, true));
+            Assert.False(service.IsEnroled);
+        }
+
+        [Fact]
+        public void HomeShowsStatusAndProgressAcrossEnrolmentConnectionAndAudit()
+        {
+            var home = StartHome();
+            var status = (TextView)ViewOf(home, Resource.Id.status);
+            var progress = ViewOf(home, Resource.Id.homeProgress);
+            Assert.Equal(("Connecting", ViewStates.Gone), (status.Text, progress.Visibility));
+            Assert.Equal(ViewStates.Visible, ViewOf(home, Resource.Id.notEnroled).Visibility);
+
+            Mvx.Resolve<IEnrolementService>().Enrole(Json, false).Wait();
+            Assert.Equal(ViewStates.Gone, ViewOf(home, Resource.Id.notEnroled).Visibility);
+            Assert.Equal(("Connecting", ViewStates.Visible), (status.Text, progress.Visibility));
+
+            App.SendBroadcast(new Intent(App, typeof(MdmReceiver)).SetAction(DeviceAdminReceiver.ActionDeviceAdminEnabled));
+            Assert.Equal("Connecting", status.Text);
+            App.SendBroadcast(new Intent(App, typeof(PushReceiver)).SetAction("com.urbanairship.push.CHANNEL_UPDATED")
+                .PutExtra("com.urbanairship.push.EXTRA_CHANNEL_ID", "channel-1"));
+            Assert.Equal(("Connected", ViewStates.Gone, ViewStates.Visible), (status.Text, progress.Visibility, ViewOf(home, Resource.Id.connected).Visibility));
+            Assert.True(AndroidHost.WaitForServices(10000));
+            Assert.Equal("channel-1", Settings.PushToken);
+
+            var hub = Mvx.Resolve<IMvxMessenger>();
+            hub.Publish(new CoreOptionStatusMessage<bool>(this, CoreStatusType.AgentAuditStateChanged, true));
+            Assert.Equal(("Auditing", ViewStates.Visible), (status.Text, progress.Visibility));
+            hub.Publish(new CoreOptionStatusMessage<bool>(this, CoreStatusType.AgentAuditStateChanged, false));
+            Assert.Equal(("Connected", ViewStates.Gone), (status.Text, progress.Visibility));
+        }
+
+        [Fact]
+        public void AccountShowsJoinWhenNotEnroledAndInfoWhenEnroled()
+        {
+            var home = StartHome();
+            ViewOf(home, Resource.Id.accountButton).PerformClick();
+            Assert.IsType<AccountJoinVM>(Assert.IsType<AccountJoinView>(Started.Last()).ViewModel);
+
+            Mvx.Resolve<IEnrolementService>().Enrole(Json, false).Wait();
+            ViewOf(home, Resource.Id.accountButton).PerformClick();
+            var info = Assert.IsType<AccountInfoView>(Started.Last());
+            Assert.IsType<AccountInfoVM>(info.ViewModel);
+            Assert.Equal("Acme", ((TextView)ViewOf(info, Resource.Id.accountName)).Text);
+        }
+    }
+}
