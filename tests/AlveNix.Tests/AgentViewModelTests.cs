@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Android.App;
 using Android.App.Admin;
 using Android.Content;
 using Android.Runtime;
+using Android.Text;
+using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
 using AlveNix.UI.Agent.Droid;
@@ -16,7 +20,9 @@ using MvvmCross.Droid.Views;
 using MvvmCross.Platform;
 using MvvmCross.Platform.Core;
 using MvvmCross.Plugins.Messenger;
+using Com.Urbanairship;
 using Xunit;
+using ZXing.Mobile;
 
 namespace AlveNix.Tests
 {
@@ -40,6 +46,8 @@ namespace AlveNix.Tests
             // No UI thread here: main-thread work runs where it is asked for.
             Mvx.RegisterSingleton<IMvxMainThreadDispatcher>(new MvxMainThreadDispatcher());
             AndroidHost.StartActivityHandler = intent => Started.Add(AndroidHost.LaunchActivity(intent.ComponentType, intent));
+            AndroidHost.RegisterReceiver(typeof(PushReceiver));
+            AndroidHost.RegisterReceiver(typeof(MdmReceiver));
         }
 
         public AgentViewModelTests()
@@ -139,6 +147,68 @@ namespace AlveNix.Tests
             var info = Assert.IsType<AccountInfoView>(Started.Last());
             Assert.IsType<AccountInfoVM>(info.ViewModel);
             Assert.Equal("Acme", ((TextView)ViewOf(info, Resource.Id.accountName)).Text);
+        }
+    
+        [Fact]
+        public void StartSetsUpTakesOffPushAndStoresItsChannel()
+        {
+            new UrbanAirshipApplication().OnCreate();
+            Assert.True(AndroidHost.WaitForServices(10000));
+            Assert.Equal(UAirship.Shared().PushManager.ChannelId, Settings.PushToken);
+            Assert.True(UAirship.Shared().PushManager.PushEnabled);
+        }
+
+        [Fact]
+        public void AboutShowsItsLinksWithoutUnderline()
+        {
+            ViewOf(StartHome(), Resource.Id.aboutButton).PerformClick();
+            var text = (ISpannable)((TextView)ViewOf(Assert.IsType<AboutView>(Started.Last()), Resource.Id.aboutWebText)).TextFormatted;
+            var links = text.GetSpans(0, text.Length(), Java.Lang.Class.FromType(typeof(URLSpan))).Cast<URLSpan>().ToList();
+            Assert.Equal(2, links.Count);
+            Assert.All(links, link => { var paint = new TextPaint(); link.UpdateDrawState(paint); Assert.False(paint.UnderlineText); });
+        }
+
+        [Fact]
+        public void ScanDoesNothingWithoutACodeAndRefusesUnsignedData()
+        {
+            ViewOf(StartHome(), Resource.Id.accountButton).PerformClick();
+            var join = Assert.IsType<AccountJoinView>(Started.Last());
+            MobileBarcodeScanner.InFrontOfCamera = null;
+            ViewOf(join, Resource.Id.buttonScanDefaultView).PerformClick();
+            Assert.False(join.IsFinishing);
+
+            MobileBarcodeScanner.InFrontOfCamera = Json;
+            ViewOf(join, Resource.Id.buttonScanDefaultView).PerformClick();
+            Assert.Equal("Device enrolment cannot continue. 'The enrolment data could not be read.'", Toast.LastText);
+            Assert.False(Settings.Valid);
+            MobileBarcodeScanner.InFrontOfCamera = null;
+        }
+
+        [Fact]
+        public void ImportRefusesAnUnsignedFileAndKeepsItsProgressWithoutOne()
+        {
+            var file = Path.Combine(TestHost.Home, "enrolment.mdm");
+            File.WriteAllText(file, Json);
+            var import = AndroidHost.LaunchActivity(typeof(MdmFileImportView), new Intent(Intent.ActionView).SetData(Android.Net.Uri.FromFile(file)));
+            var progress = ViewOf(import, Resource.Id.progress);
+            Assert.True(SpinWait.SpinUntil(() => progress.Visibility == ViewStates.Gone, 10000));
+            Assert.Equal("Device enrolment cannot continue. 'The enrolment data could not be read.'", Toast.LastText);
+            Assert.False(Settings.Valid);
+
+            var empty = AndroidHost.LaunchActivity(typeof(MdmFileImportView), new Intent(Intent.ActionView));
+            Assert.Equal(ViewStates.Visible, ViewOf(empty, Resource.Id.progress).Visibility);
+        }
+
+        [Fact]
+        public void DeviceAdminOnAndOffAreShownOnHome()
+        {
+            Settings.PushToken = "channel-1";
+            var connected = ViewOf(StartHome(), Resource.Id.connected);
+            Assert.Equal(ViewStates.Gone, connected.Visibility);
+            App.SendBroadcast(new Intent(DeviceAdminReceiver.ActionDeviceAdminEnabled));
+            Assert.Equal(ViewStates.Visible, connected.Visibility);
+            App.SendBroadcast(new Intent(App, typeof(MdmReceiver)).SetAction(DeviceAdminReceiver.ActionDeviceAdminDisabled));
+            Assert.Equal(ViewStates.Gone, connected.Visibility);
         }
     }
 }
