@@ -33,6 +33,10 @@ namespace AlveNix.UI.Agent.Droid
             Mvx.LazyConstructAndRegisterSingleton<IDeviceHostName, DeviceHostName>();
             Mvx.LazyConstructAndRegisterSingleton<IEnrolementService, EnrolementService>();
             Mvx.LazyConstructAndRegisterSingleton<IExternalConnectedDependency, ExternalConnectedDependencyService>();
+            // One control connection serves both: PushService connects, audits, then disconnects.
+            Mvx.LazyConstructAndRegisterSingleton<AgentConnection, AgentConnection>();
+            Mvx.RegisterSingleton<ICsConnection>(() => Mvx.Resolve<AgentConnection>());
+            Mvx.RegisterSingleton<IAudit>(() => Mvx.Resolve<AgentConnection>());
         }
     }
 }

@@ -14,6 +14,7 @@ using Android.App;
 using Android.App.Admin;
 using Android.Content;
 using Android.Locations;
+using Android.Net.Wifi;
 using Android.Runtime;
 using Android.Text;
 using Android.Text.Style;
@@ -192,6 +193,10 @@ namespace AndroidHost
                     break;
                 case "policy":
                     Console.WriteLine(application.GetSystemService(Context.DevicePolicyService));
+                    foreach (var network in ((WifiManager)application.GetSystemService(Context.WifiService)).ConfiguredNetworks)
+                    {
+                        Console.WriteLine("wifi {0} {1}", network.Ssid, network.PreSharedKey != null ? "WPA" : "WEP");
+                    }
                     break;
                 default:
                     Console.WriteLine("unknown command: " + words[0]);

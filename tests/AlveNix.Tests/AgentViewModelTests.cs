@@ -30,13 +30,14 @@ namespace AlveNix.Tests
     /// The agent as the app starts it: its Setup, the launcher, and each activity it starts
     /// (kept in Started); settings start unenrolled, admin off and no push token.
     /// </summary>
-    public class AgentViewModelTests
+    public partial class AgentViewModelTests : IClassFixture<ServerFixture>
     {
         private const string Profile = "6f1c2b0e-3d4a-4b5c-9d8e-7f6a5b4c3d2e";
         private const string Json = "{\"account.name\":\"Acme\",\"account.uid\":\"acc-1\",\"profile.name\":\"Phones\",\"profile.uid\":\"" + Profile
             + "\",\"ws.address\":\"http://127.0.0.1:5000/ws\",\"mdm.url\":\"http://127.0.0.1/mdm\",\"cc.address\":\"127.0.0.1 : 4443\"}";
 
         private static readonly List<Activity> Started = new List<Activity>();
+        private static readonly List<string> SystemScreens = new List<string>();
         private static readonly Application App = new Application();
 
         static AgentViewModelTests()
@@ -45,13 +46,22 @@ namespace AlveNix.Tests
             MvxAndroidSetupSingleton.EnsureSingletonAvailable(App).EnsureInitialized();
             // No UI thread here: main-thread work runs where it is asked for.
             Mvx.RegisterSingleton<IMvxMainThreadDispatcher>(new MvxMainThreadDispatcher());
-            AndroidHost.StartActivityHandler = intent => Started.Add(AndroidHost.LaunchActivity(intent.ComponentType, intent));
+            AndroidHost.StartActivityHandler = intent =>
+            {
+                if (intent.ComponentType == null)
+                {
+                    SystemScreens.Add(intent.Action);
+                    return;
+                }
+                Started.Add(AndroidHost.LaunchActivity(intent.ComponentType, intent));
+            };
             AndroidHost.RegisterReceiver(typeof(PushReceiver));
             AndroidHost.RegisterReceiver(typeof(MdmReceiver));
         }
 
-        public AgentViewModelTests()
+        public AgentViewModelTests(ServerFixture fixture)
         {
+            server = fixture.Host;
             var settings = Settings;
             settings.AccountUID = settings.ProfileUID = settings.ControlChannelDNS = settings.PushToken = string.Empty;
             Dpm.SetAdminActive(MdmComponent, false);
@@ -119,13 +129,14 @@ namespace AlveNix.Tests
             Mvx.Resolve<IEnrolementService>().Enrole(Json, false).Wait();
             Assert.Equal(ViewStates.Gone, ViewOf(home, Resource.Id.notEnroled).Visibility);
             Assert.Equal(("Connecting", ViewStates.Visible), (status.Text, progress.Visibility));
+            Enrol();
 
             App.SendBroadcast(new Intent(App, typeof(MdmReceiver)).SetAction(DeviceAdminReceiver.ActionDeviceAdminEnabled));
             Assert.Equal("Connecting", status.Text);
             App.SendBroadcast(new Intent(App, typeof(PushReceiver)).SetAction("com.urbanairship.push.CHANNEL_UPDATED")
                 .PutExtra("com.urbanairship.push.EXTRA_CHANNEL_ID", "channel-1"));
-            Assert.Equal(("Connected", ViewStates.Gone, ViewStates.Visible), (status.Text, progress.Visibility, ViewOf(home, Resource.Id.connected).Visibility));
             Assert.True(AndroidHost.WaitForServices(10000));
+            Assert.Equal(("Connected", ViewStates.Gone, ViewStates.Visible), (status.Text, progress.Visibility, ViewOf(home, Resource.Id.connected).Visibility));
             Assert.Equal("channel-1", Settings.PushToken);
 
             var hub = Mvx.Resolve<IMvxMessenger>();
