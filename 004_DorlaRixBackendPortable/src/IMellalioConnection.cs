@@ -23,6 +23,11 @@ namespace DorlaRixBackend.Portable
         string ExternalIP { get; }
         string Name { get; set; }
         event EventHandler Disconnected;
+        /// <summary>
+        /// The device's requests: shell output text, and a ping with its message id to answer.
+        /// </summary>
+        event Action<string> ShellReceived;
+        event Action<Guid> PingReceived;
         string VncTunnelDns { get; set; }
         string VncPassword { get; set; }
         /// <summary>

@@ -149,6 +149,8 @@ namespace DorlaRix.Backend
                 connection = new MellalioConnection(proxyHostName, port, tunnelUri.DnsSafeHost, (int)tunnelUri.Port, 1, loginSession, settings).CreateConnection();
                 connection.Name = device.description;
                 connection.Disconnected += connection_Disconnected;
+                connection.ShellReceived += ReceivedShellCommand;
+                connection.PingReceived += HandlePing;
 
                 // Variable names are matched ordinally and case-sensitively, and the first match
                 // wins.
@@ -180,6 +182,8 @@ namespace DorlaRix.Backend
                 await connection.Login(
                     new DnsEndPoint(tunnelUri.DnsSafeHost, (int)tunnelUri.Port),
                     GetSessionId(tunnelResponse));
+
+                await Audit();
             }
             catch (Exception ex)
             {

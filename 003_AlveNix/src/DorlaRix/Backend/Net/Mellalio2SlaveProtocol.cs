@@ -1,7 +1,7 @@
 namespace DorlaRix.Backend.Net
 {
 	/// <summary>
-	/// Member names of the structs exchanged when logging in to the control channel.
+	/// Member names of the structs exchanged when logging in to the control channel and the device tunnel.
 	/// </summary>
 	internal static class Mellalio2SlaveProtocol
 	{
@@ -18,5 +18,12 @@ namespace DorlaRix.Backend.Net
 		public const string KEY_PUSH_TOKEN = "pushtoken";
 		public const string KEY_SESSION = "session";
 		public const string KEY_WSADDRESS = "wsaddress";
+		// The device tunnel's login: the console session, the ARC4 key, VNC settings; answered with
+		// the device session and the address the tunnel sees.
+		public const string KEY_CONSOLE_SESSION = "consolesession";
+		public const string KEY_KEY = "key";
+		public const string KEY_VNC_ADDRESS = "vncaddress";
+		public const string KEY_VNC_PASSWORD = "vncpassword";
+		public const string KEY_EXTERNAL_IP = "externalip";
 	}
 }

@@ -279,9 +279,17 @@ namespace AlveNix.Mellalio.Core.Agent
             this.Network = network;
         }
 
+        // Raised once, when the edge first closes (read end, read error or failed send).
+        public event EventHandler Closed;
+
         public void Close()
         {
+            bool wasClosed = isClosed;
             isClosed = true;
+            if (!wasClosed && Closed != null)
+            {
+                Closed(this, EventArgs.Empty);
+            }
         }
 
         public bool IsClosed
