@@ -1,7 +1,8 @@
 // Stand-in for the far side of the agent and the console: its SOAP web service (/ws, with GET /state and /admin on the
-// same port), its HTTPS push registration endpoint (api port) and its TLS control channel (cc port), on 127.0.0.1,
-// logging each request it serves.
-// Usage: Server --ws-port 5000 --api-port 5001 --cc-port 5002 [--data data.json]; port 0 binds a free port.
+// same port), its HTTPS push registration endpoint (api port), its TLS control channel (cc port) and its tunnel to
+// stand-in devices (tunnel port), on 127.0.0.1, logging each request it serves.
+// Usage: Server --ws-port 5000 --api-port 5001 --cc-port 5002 --tunnel-port 5003 [--tunnel-cert self-signed]
+// [--data data.json]; port 0 binds a free port.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,9 +51,12 @@ namespace Server
 
         internal ControlChannel ControlChannel { get; set; }
 
+        internal SecureTunnel Tunnel { get; set; }
+
         public void Dispose()
         {
             ControlChannel?.Dispose();
+            Tunnel?.Dispose();
             app.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)app).Dispose();
         }
@@ -107,6 +111,10 @@ namespace Server
             app.StartAsync().GetAwaiter().GetResult();
             host.ControlChannel = new ControlChannel(port("cc-port"), certificate, state, () => host.WebServiceAddress);
             host.Ports["cc-port"] = host.ControlChannel.Port;
+            host.Tunnel = new SecureTunnel(port("tunnel-port"), options.ContainsKey("tunnel-cert") && options["tunnel-cert"] == "self-signed" ? null : certificate, state);
+            host.Ports["tunnel-port"] = host.Tunnel.Port;
+            // By name: Device takes a tunnel at 127.0.0.1 to be the web service's host and port.
+            state.secureTunnelAddress = "localhost:" + host.Tunnel.Port;
             foreach (var listener in listeners)
             {
                 host.Ports[listener.Key] = listener.Value.IPEndPoint.Port;
