@@ -115,6 +115,42 @@ namespace Backend
             new PushNotificationService(settings).ReceiveTokenAsync(true, Convert.ToBase64String(Guid.NewGuid().ToByteArray())).Wait();
             Console.WriteLine("server recorded: " + admin.GetStringAsync("state").Result);
 
+            // A device through the tunnel: its audit, shell, screenshots, task manager and the VNC relay.
+            var remote = (Device)backend.GetDevice(1001);
+            remote.Connect();
+            while (remote.IsConnecting)
+            {
+                Thread.Sleep(50);
+            }
+
+            Console.WriteLine("connected {0}: {1} {2} {3}, {4}, {5}, serial {6}, agent {7} {8}", remote.IsConnected, remote.OSName, remote.Version,
+                remote.OSArchitecture, remote.Processor, remote.Memory, remote.SerialNumber, remote.AgentVersion, remote.Error);
+            remote.WriteShellCommand("echo hello").Wait();
+            Thread.Sleep(500);
+            Console.WriteLine("shell: " + string.Join(" | ", remote.ShellLines));
+            Console.WriteLine("screenshots: {0} and {1} bytes", remote.TakeScreenShot().Result.Length, remote.TakeLargeScreenShot().Result.Length);
+            var processes = remote.GetTaskManager().Result;
+            remote.KillProcess(processes.Last()).Wait();
+            Console.WriteLine("processes {0}, after killing {1}: {2}", processes.Count(), processes.Last().ProcessID, remote.GetLiveSummary().Result.TaskManager.Count());
+            if (remote.InitializeRemoteVnc().Result)
+            {
+                int relayPort = remote.CreateRelayChannel();
+                remote.SignalReady().Wait();
+                var accept = remote.AcceptClientForRelaying();
+                using (var viewer = new System.Net.Sockets.TcpClient("127.0.0.1", relayPort))
+                {
+                    accept.Wait();
+                    var hello = System.Text.Encoding.ASCII.GetBytes("RFB 003.008\n");
+                    viewer.GetStream().Write(hello, 0, hello.Length);
+                    var answer = new byte[hello.Length];
+                    int read = viewer.GetStream().Read(answer, 0, answer.Length);
+                    Console.WriteLine("relay on port {0}: sent {1} bytes, the device answered {2}", relayPort, hello.Length, read);
+                }
+            }
+
+            remote.Disconnect();
+            Console.WriteLine("disconnected: connected {0}", remote.IsConnected);
+
             backend.Logout();
             Console.WriteLine("logged out: logged in {0}", session.LoggedIn);
         }
