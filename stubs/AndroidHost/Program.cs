@@ -139,7 +139,7 @@ namespace AndroidHost
         {
             for (int i = 0; i < 5; i++)
             {
-                AndroidRuntime.WaitForServices(60000);
+                AndroidRuntime.WaitForServices(10000);
                 MainThread.Invoke(() => { });
                 Thread.Sleep(100);
             }
