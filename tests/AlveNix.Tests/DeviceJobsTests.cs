@@ -20,41 +20,11 @@ namespace AlveNix.Tests
     /// The device jobs through BackendService and Device, against the stand-in server (web service,
     /// tunnel and stand-in devices) started here.
     /// </summary>
-    public class DeviceJobsTests : IClassFixture<DeviceJobsTests.FarSide>
+    public class DeviceJobsTests : IClassFixture<ServerFixture>
     {
-        public sealed class FarSide : IDisposable
-        {
-            public readonly ServerHost Host = Start();
-
-            public static ServerHost Start(params string[] extra)
-            {
-                return Program.Start(new[] { "--ws-port", "0", "--api-port", "0", "--cc-port", "0", "--tunnel-port", "0" }.Concat(extra).ToArray());
-            }
-
-            public void Dispose()
-            {
-                Host.Dispose();
-            }
-        }
-
-        private sealed class ConsoleSession : ILoginSession
-        {
-            public string Id { get; set; }
-            public bool LoggedIn { get { return true; } }
-            public string ClientId { get { return null; } }
-            public string UserName { get { return "tester"; } }
-            public string FirstName { get { return null; } }
-            public string LastName { get { return null; } }
-            public bool NeedsOTPPassword { get { return false; } }
-            public Task Login(string userName, string password) { return Task.CompletedTask; }
-            public void Logout() { }
-            public bool HasPermission(string permissionName) { return true; }
-            public Task<bool> OTPAuth(string otp, string userSessionId) { return Task.FromResult(true); }
-        }
-
         private readonly ServerHost host;
 
-        public DeviceJobsTests(FarSide far)
+        public DeviceJobsTests(ServerFixture far)
         {
             TestHost.Init();
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
@@ -63,12 +33,14 @@ namespace AlveNix.Tests
 
         private static IDevice Find(ServerHost server, long id)
         {
-            var console = new ConsoleSession { Id = server.State.sessions[0] };
+            var console = new TestSession(server.State.sessions[0]);
             var settings = new SettingsService(new DatabaseService()) { WebServiceDNS = server.WebServiceAddress };
             Mvx.RegisterSingleton<ILoginSession>(console);
             Mvx.RegisterSingleton<ISettings>(settings);
             Mvx.RegisterSingleton<IDatabase>(new DatabaseService());
-            return new BackendService(console, settings).FindDevicesAsync(string.Empty, true).GetAwaiter().GetResult().SelectMany(p => p).Single(d => d.Id == id);
+            var backend = new BackendService(console, settings);
+            backend.Login("tester", "secret").Wait();
+            return backend.FindDevicesAsync(string.Empty, true).GetAwaiter().GetResult().SelectMany(p => p).Single(d => d.Id == id);
         }
 
         private static IDevice Connected(ServerHost server, long id)
@@ -125,7 +97,7 @@ namespace AlveNix.Tests
         [Fact]
         public void FailedConnectSetsError()
         {
-            using (ServerHost untrusted = FarSide.Start("--tunnel-cert", "self-signed"))
+            using (ServerHost untrusted = Program.Start(new[] { "--ws-port", "0", "--api-port", "0", "--tunnel-cert", "self-signed" }))
             {
                 IDevice device = Find(untrusted, 1001);
                 device.Connect();
