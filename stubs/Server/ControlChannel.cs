@@ -13,51 +13,22 @@ using DorlaRix.Backend.Net;
 
 namespace Server
 {
-    internal sealed class ControlChannel : IDisposable
+    internal sealed class ControlChannel : LoopbackListener
     {
-        private readonly TcpListener listener;
         private readonly X509Certificate2 certificate;
         private readonly ServerState state;
         private readonly Func<string> webServiceAddress;
 
         public ControlChannel(int port, X509Certificate2 certificate, ServerState state, Func<string> webServiceAddress)
+            : base(port)
         {
             this.certificate = certificate;
             this.state = state;
             this.webServiceAddress = webServiceAddress;
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            Task.Run(Accept);
+            AcceptClients();
         }
 
-        public int Port
-        {
-            get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
-        }
-
-        private async Task Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = await listener.AcceptTcpClientAsync();
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-                catch (SocketException)
-                {
-                    return;
-                }
-
-                _ = Task.Run(() => Serve(client));
-            }
-        }
-
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             string session = null;
             try
@@ -128,11 +99,6 @@ namespace Server
         private static XmlRpcResponse Fault(int code, string text)
         {
             return new XmlRpcResponse { IsFault = true, Fault = new Fault { faultCode = code, faultString = text } };
-        }
-
-        public void Dispose()
-        {
-            listener.Stop();
         }
     }
 }

@@ -20,13 +20,13 @@ using DorlaRix.Backend.Net;
 
 namespace Server
 {
-    internal sealed class SecureTunnel : IDisposable
+    internal sealed class SecureTunnel : LoopbackListener
     {
-        private readonly TcpListener listener;
         private readonly X509Certificate2 certificate;
         private readonly ServerState state;
 
         public SecureTunnel(int port, X509Certificate2 certificate, ServerState state)
+            : base(port)
         {
             this.certificate = certificate ?? SelfSigned();
             this.state = state;
@@ -35,18 +35,11 @@ namespace Server
                 Devices = state.AllDevices().Where(d => !string.IsNullOrEmpty(d.sessionId)).ToDictionary(d => Guid.Parse(d.sessionId), d => new StandInDevice(d));
             }
 
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            Task.Run(Accept);
+            AcceptClients();
         }
 
         /// <summary>The stand-in device of each online device, by its session.</summary>
         public Dictionary<Guid, StandInDevice> Devices { get; }
-
-        public int Port
-        {
-            get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
-        }
 
         private static X509Certificate2 SelfSigned()
         {
@@ -57,25 +50,7 @@ namespace Server
             }
         }
 
-        private async Task Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try
-                {
-                    client = await listener.AcceptTcpClientAsync();
-                }
-                catch (Exception)
-                {
-                    return;
-                }
-
-                _ = Task.Run(() => Serve(client));
-            }
-        }
-
-        private void Serve(TcpClient client)
+        protected override void Serve(TcpClient client)
         {
             try
             {
@@ -112,11 +87,6 @@ namespace Server
                 Console.WriteLine("tunnel closed: " + ex.Message);
                 client.Dispose();
             }
-        }
-
-        public void Dispose()
-        {
-            listener.Stop();
         }
     }
 }
