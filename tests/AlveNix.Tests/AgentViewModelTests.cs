@@ -128,6 +128,7 @@ namespace AlveNix.Tests
 
             Mvx.Resolve<IEnrolementService>().Enrole(Json, false).Wait();
             Assert.Equal(ViewStates.Gone, ViewOf(home, Resource.Id.notEnroled).Visibility);
+            Assert.Equal(("acc-1", Profile), (((TextView)ViewOf(home, Resource.Id.account)).Text, ((TextView)ViewOf(home, Resource.Id.profile)).Text));
             Assert.Equal(("Connecting", ViewStates.Visible), (status.Text, progress.Visibility));
             Enrol();
 

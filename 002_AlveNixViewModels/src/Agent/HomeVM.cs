@@ -37,6 +37,9 @@ namespace AlveNix.ViewModels.Agent
             {
                 this.RaisePropertyChanged(() => this.IsEnroled);
                 this.RaisePropertyChanged(() => this.ShowProgress);
+                this.RaisePropertyChanged(() => this.Account);
+                this.RaisePropertyChanged(() => this.Profile);
+                this.RaisePropertyChanged(() => this.DeviceUID);
             });
             this.externalConnectedSubscription = this.externalConnectedDependency.WeakSubscribe((s, e) =>
             {
