@@ -65,7 +65,7 @@ namespace Server
                     {
                         if (!state.accounts.Contains(account))
                         {
-                            return Fault(2, "unknown account");
+                            return XmlRpcResponse.FromFault(2, "unknown account");
                         }
 
                         session = Guid.NewGuid().ToString();
@@ -80,7 +80,7 @@ namespace Server
                 case Mellalio2SlaveProtocol.METHOD_AUDIT:
                     if (session == null || args == null)
                     {
-                        return Fault(3, "not logged in");
+                        return XmlRpcResponse.FromFault(3, "not logged in");
                     }
 
                     Console.WriteLine("cc audit device={0} os={1} {2} model={3}", args[Mellalio2SlaveProtocol.KEY_DEVICE_UID], args["osname"], args["osversion"], args["model"]);
@@ -92,13 +92,8 @@ namespace Server
                     return new XmlRpcResponse("OK");
                 default:
                     Console.WriteLine("cc unknown request " + (request == null ? "(not a request)" : request.method));
-                    return Fault(1, "unknown method");
+                    return XmlRpcResponse.FromFault(1, "unknown method");
             }
-        }
-
-        private static XmlRpcResponse Fault(int code, string text)
-        {
-            return new XmlRpcResponse { IsFault = true, Fault = new Fault { faultCode = code, faultString = text } };
         }
     }
 }

@@ -68,7 +68,7 @@ namespace Server
                     if (login?.method != Mellalio2SlaveProtocol.METHOD_LOGIN || tunnel == null || !state.sessions.Contains(console, StringComparer.OrdinalIgnoreCase)
                         || !Devices.TryGetValue(tunnel.deviceSessionId, out device))
                     {
-                        new XmlRpcMessage(new XmlRpcResponse { IsFault = true, Fault = new Fault { faultCode = 2, faultString = "unknown tunnel session" } }).Serialize(ssl);
+                        new XmlRpcMessage(XmlRpcResponse.FromFault(2, "unknown tunnel session")).Serialize(ssl);
                         client.Dispose();
                         return;
                     }

@@ -71,7 +71,7 @@ namespace AlveNix.Tests
             Assert.Equal("secret", ((Hashtable)request.args[0])[Mellalio2SlaveProtocol.KEY_CUSTOMER_PWORD]);
 
             stream = new MemoryStream();
-            new XmlRpcMessage(new XmlRpcResponse { IsFault = true, Fault = new Fault { faultCode = 4, faultString = "bad login" } }).Serialize(stream);
+            new XmlRpcMessage(XmlRpcResponse.FromFault(4, "bad login")).Serialize(stream);
             stream.Position = 0;
             var response = (XmlRpcResponse)XmlRpcMessage.Deserialize(stream);
             Assert.True(response.IsFault);

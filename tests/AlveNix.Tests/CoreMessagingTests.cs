@@ -141,7 +141,7 @@ namespace AlveNix.Tests
                 "<methodResponse><params><param><value><array><data><value>plain</value><value><int>-3</int></value></data></array></value></param></params></methodResponse>"), null);
             Assert.Equal(new object[] { "plain", -3 }, (object[])bare.retVal);
 
-            var fault = new XmlRpcResponse { IsFault = true, Fault = new Fault { faultCode = 4, faultString = "bad login" } };
+            var fault = XmlRpcResponse.FromFault(4, "bad login");
             var stream = new MemoryStream();
             new XmlRpcSerializer().SerializeResponse(stream, fault);
             var readFault = new XmlRpcSerializer().DeserializeResponse(new StringReader(Encoding.UTF8.GetString(stream.ToArray())), null);

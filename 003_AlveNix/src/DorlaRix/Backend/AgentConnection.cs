@@ -71,7 +71,7 @@ namespace DorlaRix.Backend
 				var request = XmlRpcMessage.Deserialize (stream) as XmlRpcRequest;
 				var response = request != null && request.method == XmlRpcMethod.Ping
 					? new XmlRpcResponse ((string)XmlRpcMethod.Pong)
-					: new XmlRpcResponse { IsFault = true, Fault = new Fault { faultCode = 1, faultString = "Not supported" } };
+					: XmlRpcResponse.FromFault (1, "Not supported");
 				new XmlRpcMessage (response).Serialize (stream);
 			}
 		}

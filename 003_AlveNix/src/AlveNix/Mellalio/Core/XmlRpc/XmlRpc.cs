@@ -204,5 +204,11 @@ namespace AlveNix.Mellalio.Core.XmlRpc
 		public XmlRpcResponse(object retValue) {
 			retVal = retValue;
 		}
+
+		// Summary:
+		//     Create a fault response with its code and text.
+		public static XmlRpcResponse FromFault(int faultCode, string faultString) {
+			return new XmlRpcResponse { IsFault = true, Fault = new Fault { faultCode = faultCode, faultString = faultString } };
+		}
 	}
 }

@@ -73,11 +73,7 @@ namespace AlveNix.Mellalio.Core.XmlRpc
 				if (faultStruct == null) {
 					throw new XmlRpcException("fault does not hold a struct");
 				}
-				XmlRpcResponse faultResponse = new XmlRpcResponse();
-				faultResponse.IsFault = true;
-				faultResponse.Fault.faultCode = Convert.ToInt32(faultStruct["faultCode"], CultureInfo.InvariantCulture);
-				faultResponse.Fault.faultString = (string)faultStruct["faultString"];
-				return faultResponse;
+				return XmlRpcResponse.FromFault(Convert.ToInt32(faultStruct["faultCode"], CultureInfo.InvariantCulture), (string)faultStruct["faultString"]);
 			}
 			List<object> values = ReadParams(root.Element("params"));
 			if (values.Count != 1) {
