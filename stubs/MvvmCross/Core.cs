@@ -55,10 +55,7 @@ namespace MvvmCross.Core.Platform
 {
     public enum MvxLifetimeEvent
     {
-        Launching,
-        ActivatedFromMemory,
-        Deactivated,
-        Closing
+        Deactivated
     }
 
     public class MvxLifetimeEventArgs : EventArgs
@@ -76,7 +73,7 @@ namespace MvvmCross.Core.Platform
         event EventHandler<MvxLifetimeEventArgs> LifetimeChanged;
     }
 
-    // Registered by the host as IMvxLifetime; the host calls FireLifetimeChanged as the app starts, hides and returns.
+    // Registered as IMvxLifetime by the Android setup, whose activities fire Deactivated when the app's last one finishes.
     public class MvxLifetimeMonitor : IMvxLifetime
     {
         public event EventHandler<MvxLifetimeEventArgs> LifetimeChanged;

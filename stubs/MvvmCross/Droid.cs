@@ -235,13 +235,19 @@ namespace MvvmCross.Droid.Views
             MvxBinder.Bind(Views, ViewModel);
         }
 
+        // Finishing the app's last activity deactivates the app.
         public override void Finish()
         {
+            bool last;
             lock (live)
             {
-                live.Remove(this);
+                last = live.Remove(this) && live.Count == 0;
             }
             base.Finish();
+            if (last)
+            {
+                (Mvx.Resolve<IMvxLifetime>() as MvxLifetimeMonitor)?.FireLifetimeChanged(MvxLifetimeEvent.Deactivated);
+            }
         }
     }
 

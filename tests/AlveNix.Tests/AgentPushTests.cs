@@ -14,6 +14,7 @@ using AlveNix.UI.Agent.Droid;
 using Com.Urbanairship;
 using DorlaRix.Backend;
 using DorlaRixBackend.Portable;
+using MvvmCross.Core.Platform;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.Messenger;
 using Server;
@@ -76,6 +77,10 @@ namespace AlveNix.Tests
         public void PushCommandsLockUnlockAuditEraseAndAskForAPasscode()
         {
             Enrol();
+            var lifetime = new List<MvxLifetimeEvent>();
+            Mvx.Resolve<IMvxLifetime>().LifetimeChanged += (sender, e) => lifetime.Add(e.LifetimeEvent);
+            StartHome().Finish();
+            Assert.Equal(new[] { MvxLifetimeEvent.Deactivated }, lifetime);
             Dpm.Calls.Clear();
             int audits = server.State.audits.Count;
             Push("{\"csmdm\":{\"execute\":{\"action\":[{\"name\":\"DeviceLock\"},{\"name\":\"UnlockDevice\"},{\"name\":\"FullAudit\"},{\"name\":\"EraseDevice\"},{\"name\":\"PasscodePolicy\"}]}}}");

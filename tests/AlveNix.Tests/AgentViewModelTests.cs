@@ -66,6 +66,8 @@ namespace AlveNix.Tests
             settings.AccountUID = settings.ProfileUID = settings.ControlChannelDNS = settings.PushToken = string.Empty;
             Dpm.SetAdminActive(MdmComponent, false);
             ((ExternalConnectedDependencyService)Mvx.Resolve<IExternalConnectedDependency>()).SetPushActivated(false);
+            // The app closes between tests: its last activity finishing deactivates it.
+            Started.ForEach(activity => activity.Finish());
             Started.Clear();
         }
 
@@ -202,12 +204,14 @@ namespace AlveNix.Tests
             var file = Path.Combine(TestHost.Home, "enrolment.mdm");
             File.WriteAllText(file, Json);
             var import = AndroidHost.LaunchActivity(typeof(MdmFileImportView), new Intent(Intent.ActionView).SetData(Android.Net.Uri.FromFile(file)));
+            Started.Add(import);
             var progress = ViewOf(import, Resource.Id.progress);
             Assert.True(SpinWait.SpinUntil(() => progress.Visibility == ViewStates.Gone, 10000));
             Assert.Equal("Device enrolment cannot continue. 'The enrolment data could not be read.'", Toast.LastText);
             Assert.False(Settings.Valid);
 
             var empty = AndroidHost.LaunchActivity(typeof(MdmFileImportView), new Intent(Intent.ActionView));
+            Started.Add(empty);
             Assert.Equal(ViewStates.Visible, ViewOf(empty, Resource.Id.progress).Visibility);
         }
 
