@@ -204,8 +204,8 @@ namespace AndroidHost
             }
         }
 
-        private static int ResourceId(string name) =>
-            (int)app.GetType("AlveNix.UI.Agent.Droid.Resource+Id").GetField(name)?.GetValue(null);
+        private static int? ResourceId(string name) =>
+            (int?)app.GetType("AlveNix.UI.Agent.Droid.Resource+Id").GetField(name)?.GetValue(null);
 
         // The current activity: each view with an id, its text and visibility, and its links.
         private static void Screen()
