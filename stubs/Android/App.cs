@@ -75,10 +75,6 @@ namespace Android.App
         {
         }
 
-        protected IntentService(string name)
-        {
-        }
-
         protected abstract void OnHandleIntent(Intent intent);
 
         internal void HandleIntent(Intent intent) => OnHandleIntent(intent);
@@ -122,8 +118,6 @@ namespace Android.App
                 return pending;
             }
         }
-
-        public void Send() => Send(null, 0, null);
 
         // Broadcasts the kept intent with the extras of fillIn added.
         public void Send(Context context, int code, Intent fillIn)
@@ -193,8 +187,7 @@ namespace Android.App.Admin
     [Flags]
     public enum ResetPasswordFlags
     {
-        None = 0,
-        RequireEntry = 1
+        None = 0
     }
 
     [Flags]

@@ -254,8 +254,6 @@ namespace Android.Content.PM
 {
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1
     }
 
@@ -290,23 +288,9 @@ namespace Android.Content.PM
             };
         }
 
-        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
-        {
-            if (packageName != app.PackageName)
-            {
-                throw new NameNotFoundException(packageName);
-            }
-            return app;
-        }
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => app;
 
         public IList<PackageInfo> GetInstalledPackages(PackageInfoFlags flags) => new List<PackageInfo> { app };
-
-        public class NameNotFoundException : Exception
-        {
-            public NameNotFoundException(string name) : base(name)
-            {
-            }
-        }
     }
 
     public class PackageInfo : Java.Lang.Object
@@ -343,8 +327,6 @@ namespace Android.Net
         {
             this.text = text;
         }
-
-        public static Uri Parse(string uriString) => new Uri(uriString);
 
         public static Uri FromFile(string path) => new Uri(new System.Uri(System.IO.Path.GetFullPath(path)).AbsoluteUri);
 

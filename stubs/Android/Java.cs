@@ -121,9 +121,6 @@ namespace Android.Runtime
 
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
     }
 
     public static class Extensions

@@ -117,39 +117,15 @@ namespace Android.OS
 
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock();
 
-        // Reference counted: held while acquired more often than released.
+        // Nothing sleeps here, so acquiring and releasing change nothing.
         public class WakeLock : Java.Lang.Object
         {
-            private int count;
-
-            public bool IsHeld
-            {
-                get
-                {
-                    lock (this)
-                    {
-                        return count > 0;
-                    }
-                }
-            }
-
             public void Acquire()
             {
-                lock (this)
-                {
-                    count++;
-                }
             }
 
             public void Release()
             {
-                lock (this)
-                {
-                    if (count > 0)
-                    {
-                        count--;
-                    }
-                }
             }
         }
     }
@@ -159,7 +135,6 @@ namespace Android.Locations
 {
     public enum Accuracy
     {
-        NoRequirement = 0,
         Fine = 1,
         Coarse = 2
     }
@@ -269,8 +244,6 @@ namespace Android.Net.Wifi
     {
         public List<WifiConfiguration> ConfiguredNetworks { get; } = new List<WifiConfiguration>();
 
-        public HashSet<int> EnabledNetworks { get; } = new HashSet<int>();
-
         public int AddNetwork(WifiConfiguration config)
         {
             lock (this)
@@ -281,20 +254,12 @@ namespace Android.Net.Wifi
             }
         }
 
+        // True for a configured network.
         public bool EnableNetwork(int netId, bool disableOthers)
         {
             lock (this)
             {
-                if (netId < 0 || netId >= ConfiguredNetworks.Count)
-                {
-                    return false;
-                }
-                if (disableOthers)
-                {
-                    EnabledNetworks.Clear();
-                }
-                EnabledNetworks.Add(netId);
-                return true;
+                return netId >= 0 && netId < ConfiguredNetworks.Count;
             }
         }
     }

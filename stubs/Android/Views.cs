@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Android.Content;
@@ -20,7 +19,6 @@ namespace Android.Views
     public enum ViewStates
     {
         Visible = 0,
-        Invisible = 4,
         Gone = 8
     }
 
@@ -31,9 +29,6 @@ namespace Android.Views
         public int Id { get; set; } = NoId;
 
         public ViewStates Visibility { get; set; }
-
-        // The layout element's name, e.g. "LinearLayout".
-        public string ElementName { get; internal set; }
 
         // The layout element's attributes by their name as written, e.g. "android:id", "local:MvxBind".
         public IDictionary<string, string> Attributes { get; } = new Dictionary<string, string>();
@@ -113,7 +108,6 @@ namespace Android.Views
                 type = element.HasElements ? typeof(ViewGroup) : typeof(View);
             }
             var view = (View)Activator.CreateInstance(type);
-            view.ElementName = name;
             foreach (var attribute in element.Attributes().Where(a => !a.IsNamespaceDeclaration))
             {
                 var prefix = element.GetPrefixOfNamespace(attribute.Name.Namespace);
@@ -135,7 +129,7 @@ namespace Android.Views
             {
                 var autoLink = (string)element.Attribute(android + "autoLink") ?? string.Empty;
                 textView.AutoLinkWeb = autoLink.Contains("web") || autoLink.Contains("all");
-                textView.SetText((string)element.Attribute(android + "text"), true);
+                textView.SetText((string)element.Attribute(android + "text"));
             }
             if (view is ViewGroup group)
             {
@@ -155,7 +149,6 @@ namespace Android.Widget
 
     public class TextView : View
     {
-        private static readonly Regex anchor = new Regex("<a\\s+href=[\"']([^\"']*)[\"']\\s*>(.*?)</a>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex webUrl = new Regex("(https?://|www\\.)[^\\s<>\"]+", RegexOptions.IgnoreCase);
         private string text = string.Empty;
         private SpannableString spanned;
@@ -165,31 +158,17 @@ namespace Android.Widget
         public string Text
         {
             get => text;
-            set => SetText(value, false);
+            set => SetText(value);
         }
 
         // A SpannableString with a URLSpan over each link when the text has links, else the plain text.
         public Java.Lang.ICharSequence TextFormatted => spanned ?? (Java.Lang.ICharSequence)new Java.Lang.String(text);
 
-        // Layout text (markup) turns each <a href="url">label</a> into label with a URLSpan; with autoLink web,
-        // every web address in the text gets a URLSpan as well.
-        internal void SetText(string value, bool markup)
+        // With autoLink web, every web address in the text gets a URLSpan.
+        internal void SetText(string value)
         {
             value = value ?? string.Empty;
             var links = new List<(URLSpan Span, int Start, int End)>();
-            if (markup)
-            {
-                var plain = new StringBuilder();
-                int position = 0;
-                foreach (Match match in anchor.Matches(value))
-                {
-                    plain.Append(value, position, match.Index - position);
-                    links.Add((new URLSpan(match.Groups[1].Value), plain.Length, plain.Length + match.Groups[2].Length));
-                    plain.Append(match.Groups[2].Value);
-                    position = match.Index + match.Length;
-                }
-                value = plain.Append(value, position, value.Length - position).ToString();
-            }
             if (AutoLinkWeb)
             {
                 foreach (Match match in webUrl.Matches(value))
@@ -221,7 +200,6 @@ namespace Android.Widget
 
     public enum ToastLength
     {
-        Short = 0,
         Long = 1
     }
 

@@ -58,11 +58,6 @@ namespace MvvmCross.Platform
             RegisterSingleton<TInterface>(() => IocConstruct<TType>());
         }
 
-        public static void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface
-        {
-            Register(typeof(TInterface), () => IocConstruct(typeof(TType)));
-        }
-
         public static T IocConstruct<T>() where T : class
         {
             return (T)IocConstruct(typeof(T));

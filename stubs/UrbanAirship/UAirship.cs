@@ -26,13 +26,10 @@ namespace Com.Urbanairship
     {
         private static UAirship shared;
 
-        private UAirship(Application application, AirshipConfigOptions options)
+        private UAirship(Application application)
         {
-            AirshipConfigOptions = options;
             PushManager = new PushManager(application);
         }
-
-        public AirshipConfigOptions AirshipConfigOptions { get; }
 
         public PushManager PushManager { get; }
 
@@ -41,7 +38,7 @@ namespace Com.Urbanairship
         {
             lock (typeof(UAirship))
             {
-                shared = shared ?? new UAirship(application, options);
+                shared = shared ?? new UAirship(application);
             }
         }
 
@@ -67,8 +64,6 @@ namespace Com.Urbanairship
 
         public bool QuietTimeEnabled { get; set; }
 
-        public Date[] QuietTimeInterval { get; private set; }
-
         // Made once push is first enabled (the channel registration).
         public string ChannelId { get; private set; }
 
@@ -88,9 +83,9 @@ namespace Com.Urbanairship
             }
         }
 
+        // No push is shown here, so there is no quiet time to keep.
         public void SetQuietTimeInterval(Date startTime, Date endTime)
         {
-            QuietTimeInterval = new[] { startTime, endTime };
         }
     }
 }
