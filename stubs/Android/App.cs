@@ -181,6 +181,7 @@ namespace Android.App.Admin
     {
         Unspecified = 0,
         SomethingSimple = 0x10000,
+        Alphanumeric = 0x50000,
         Complex = 0x60000
     }
 
@@ -264,6 +265,14 @@ namespace Android.App.Admin
         public void SetPasswordMinimumNumeric(ComponentName admin, int length) => Set(admin, "PasswordMinimumNumeric", length);
 
         public void SetPasswordQuality(ComponentName admin, PasswordQuality quality) => Set(admin, "PasswordQuality", quality);
+
+        public PasswordQuality GetPasswordQuality(ComponentName admin)
+        {
+            lock (this)
+            {
+                return Policies.TryGetValue(admin.ClassName, out var values) && values.TryGetValue("PasswordQuality", out var quality) ? (PasswordQuality)quality : PasswordQuality.Unspecified;
+            }
+        }
 
         private void Set(ComponentName admin, string policy, object value)
         {

@@ -111,6 +111,13 @@ namespace AlveNix.Tests
             Push("{\"csmdm\":{\"execute\":{\"policy\":{\"enabled\":false}}}}");
             Assert.Equal((false, 0, 0), ((bool)Policy["CameraDisabled"], (int)Policy["MaximumFailedPasswordsForWipe"], (int)Policy["PasswordMinimumLength"]));
             Assert.Equal(Android.App.Admin.PasswordQuality.Unspecified, Policy["PasswordQuality"]);
+
+            // An alphanumeric passcode stays required beside a length; clearing length and complexity leaves no requirement.
+            const string passcode = "{{\"csmdm\":{{\"execute\":{{\"policy\":{{\"enabled\":true,\"allowCamera\":true,\"passcodePolicy\":{{\"requireAlphanumericValue\":{0},\"minimumPasscodeLength\":{1},\"minimumNumberOfComplexCharacters\":0}}}}}}}}}}";
+            Push(string.Format(passcode, "true", 6));
+            Assert.Equal(Android.App.Admin.PasswordQuality.Alphanumeric, Policy["PasswordQuality"]);
+            Push(string.Format(passcode, "false", 0));
+            Assert.Equal(Android.App.Admin.PasswordQuality.Unspecified, Policy["PasswordQuality"]);
         }
 
         [Fact]
@@ -122,8 +129,7 @@ namespace AlveNix.Tests
             location.Latitude = 48.85;
             Receive(new Intent(App, typeof(PushReceiver)).SetAction(PushReceiver.LOCATION_INTENT).PutExtra("location", location));
 
-            Assert.True(SpinWait.SpinUntil(() => { lock (server.State) return server.State.locations.Any(); }, 30000));
-            Thread.Sleep(500);
+            // The service returns once the location is sent.
             lock (server.State)
             {
                 var sent = Assert.Single(server.State.locations);
