@@ -75,6 +75,12 @@ namespace AlveNix.Tests
             }
             Assert.False(sender.IsClosed || receiver.IsClosed);
 
+            // Sends that overlap arrive whole, and the last write is kept.
+            var burst = Enumerable.Range(0, 50).Select(i => Bytes(100 + i, i)).ToArray();
+            await System.Threading.Tasks.Task.WhenAll(burst.Select(p => sender.Send(MemBlock.Concat(new ICopyable[] { ptype, MemBlock.Reference(p) }), false)));
+            Assert.Equal(burst, burst.Select(p => collector.Take(ptype, 1)).OrderBy(p => p.Length));
+            Assert.InRange(sender.LastWrite, DateTime.Now.AddMinutes(-1), DateTime.Now);
+
             // The wire carries the length prefix and RC4 ciphertext, never the plain bytes.
             var raw = new MemoryStream();
             var plain = MemBlock.Concat(new ICopyable[] { ptype, MemBlock.Reference(Encoding.ASCII.GetBytes("visible text")) });

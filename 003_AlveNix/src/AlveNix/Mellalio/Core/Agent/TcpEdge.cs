@@ -265,6 +265,7 @@ namespace AlveNix.Mellalio.Core.Agent
         private long lastWrite;
         private ICryptoTransform crypt;
         private byte[] packetBuffer = new byte[MAXBUFFER + LENGTH];
+        private readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
 
         public TcpEdge(INetworkConnection network, BufferAllocator readBuffer, byte[] key)
         {
@@ -329,7 +330,9 @@ namespace AlveNix.Mellalio.Core.Agent
             }
         }
 
-        // Sends the packet with its length prefix, negative for variable length packets
+        // Sends the packet with its length prefix, negative for variable length packets. Sends run
+        // one at a time: they share the packet buffer, and the cipher must run in the order the
+        // bytes are written.
         public async Task Send(ICopyable data, bool lengthVariable)
         {
             int packetLength = data.Length;
@@ -338,40 +341,49 @@ namespace AlveNix.Mellalio.Core.Agent
                 throw new Exception(string.Format("Packet too long: {0}", packetLength));
             }
 
-            byte[] buffer = packetBuffer;
-            if (packetLength <= MAXBUFFER)
-            {
-                data.CopyTo(packetBuffer, LENGTH);
-            }
-            else
-            {
-                buffer = (byte[])MemBlock.Concat(new ICopyable[] { MemBlock.Reference(new byte[LENGTH]), data });
-            }
-
-            if (lengthVariable)
-            {
-                packetLength = packetLength * -1;
-            }
-
+            await sending.WaitAsync();
             try
             {
-                buffer[0] = (byte)packetLength;
-                buffer[1] = (byte)(packetLength >> 8);
-                buffer[2] = (byte)(packetLength >> 16);
-                buffer[3] = (byte)(packetLength >> 24);
+                byte[] buffer = packetBuffer;
+                if (packetLength <= MAXBUFFER)
+                {
+                    data.CopyTo(packetBuffer, LENGTH);
+                }
+                else
+                {
+                    buffer = (byte[])MemBlock.Concat(new ICopyable[] { MemBlock.Reference(new byte[LENGTH]), data });
+                }
 
-                byte[] cryptBuffer = new byte[Math.Abs(packetLength) + LENGTH];
-                await Task.Factory.StartNew(() =>
-                    crypt.TransformBlock(buffer, 0, cryptBuffer.Length, cryptBuffer, 0));
+                if (lengthVariable)
+                {
+                    packetLength = packetLength * -1;
+                }
 
-                INetworkConnection toWrite = Network;
-                await Task.Factory.FromAsync<byte[], int, int>(Network.BeginWrite, toWrite.EndWrite,
-                    cryptBuffer, 0, cryptBuffer.Length, null);
+                try
+                {
+                    buffer[0] = (byte)packetLength;
+                    buffer[1] = (byte)(packetLength >> 8);
+                    buffer[2] = (byte)(packetLength >> 16);
+                    buffer[3] = (byte)(packetLength >> 24);
+
+                    byte[] cryptBuffer = new byte[Math.Abs(packetLength) + LENGTH];
+                    await Task.Factory.StartNew(() =>
+                        crypt.TransformBlock(buffer, 0, cryptBuffer.Length, cryptBuffer, 0));
+
+                    INetworkConnection toWrite = Network;
+                    await Task.Factory.FromAsync<byte[], int, int>(Network.BeginWrite, toWrite.EndWrite,
+                        cryptBuffer, 0, cryptBuffer.Length, null);
+                    Interlocked.Exchange(ref lastWrite, DateTime.Now.Ticks);
+                }
+                catch (Exception Ex)
+                {
+                    Logger.Information("TcpEdge Send - " + Ex.Message);
+                    Close();
+                }
             }
-            catch (Exception Ex)
+            finally
             {
-                Logger.Information("TcpEdge Send - " + Ex.Message);
-                Close();
+                sending.Release();
             }
         }
     }
