@@ -92,6 +92,21 @@ namespace AlveNix.Tests
             Until(() => published == false);
             Assert.False(device.IsConnected);
             GC.KeepAlive(token);
+
+            // A disconnect while the audit runs fails that audit and ends it.
+            IDevice interrupted = Find(host, 1001);
+            using (Mvx.Resolve<IMvxMessenger>().Subscribe<DeviceOptionMessage<bool>>(m =>
+            {
+                if (m.Sender == interrupted && m.PropertyChanged == "IsAuditing" && m.Option)
+                {
+                    interrupted.Disconnect();
+                }
+            }))
+            {
+                interrupted.Connect();
+                Until(() => interrupted.Error != null && !interrupted.IsConnecting);
+            }
+            Assert.False(interrupted.IsAuditing);
         }
 
         [Fact]

@@ -473,112 +473,123 @@ namespace DorlaRix.Backend
             {
                 busyAuditing = true;
                 this.PublishMethod<Device, bool>(() => this.IsAuditing);
-                Guid requestGuid = new Guid(device.sessionId);
-                XmlRpcOutgoingControlMessage request = new XmlRpcOutgoingControlMessage(XmlRpcMethod.GetDeviceInfo, new object[] { string.Empty }, requestGuid, true);
-                IControlMessage message = await connection.SendMessageWait(request);
-                XmlRpcIncomingControlMessage response = message as XmlRpcIncomingControlMessage;        // Returns null if ResponseMessage is received on the object.
-
-                // retVal[0] must be a Hashtable whose values are Hashtables keyed "i", "n", "o",
-                // "f" and "v". A missing key throws NullReferenceException on ToString.
-                Hashtable auditData = (Hashtable)((object[])response.GetResponse.retVal)[0];
-                List<AuditFieldValue> auditItems = new List<AuditFieldValue>();
-                foreach (DictionaryEntry entry in auditData)
+                try
                 {
-                    AuditFieldValue item = new AuditFieldValue
+                    Guid requestGuid = new Guid(device.sessionId);
+                    XmlRpcOutgoingControlMessage request = new XmlRpcOutgoingControlMessage(XmlRpcMethod.GetDeviceInfo, new object[] { string.Empty }, requestGuid, true);
+                    IControlMessage message = await connection.SendMessageWait(request);
+                    XmlRpcIncomingControlMessage response = message as XmlRpcIncomingControlMessage;        // Returns null if ResponseMessage is received on the object.
+                    // A reply of another message type ends the audit without values.
+                    if (response == null)
                     {
-                        InstanceName = ((Hashtable)entry.Value)["i"].ToString(),
-                        Namespace = ((Hashtable)entry.Value)["n"].ToString(),
-                        ObjectName = ((Hashtable)entry.Value)["o"].ToString(),
-                        PropertyName = ((Hashtable)entry.Value)["f"].ToString(),
-                        Value = ((Hashtable)entry.Value)["v"].ToString()
-                    };
-                    auditItems.Add(item);
-                }
+                        return;
+                    }
 
-                // Object names are matched case-sensitively against lowercase suffixes, for
-                // example "Win32_operatingsystem".
-                string wmiPrefix = "Win32_";
-                // Hashtable enumeration order is not defined. When several entries feed the same
-                // property, which value ends up shown is not fixed.
-                foreach (AuditFieldValue item in auditItems)
+                    // retVal[0] must be a Hashtable whose values are Hashtables keyed "i", "n", "o",
+                    // "f" and "v". A missing key throws NullReferenceException on ToString.
+                    Hashtable auditData = (Hashtable)((object[])response.GetResponse.retVal)[0];
+                    List<AuditFieldValue> auditItems = new List<AuditFieldValue>();
+                    foreach (DictionaryEntry entry in auditData)
+                    {
+                        AuditFieldValue item = new AuditFieldValue
+                        {
+                            InstanceName = ((Hashtable)entry.Value)["i"].ToString(),
+                            Namespace = ((Hashtable)entry.Value)["n"].ToString(),
+                            ObjectName = ((Hashtable)entry.Value)["o"].ToString(),
+                            PropertyName = ((Hashtable)entry.Value)["f"].ToString(),
+                            Value = ((Hashtable)entry.Value)["v"].ToString()
+                        };
+                        auditItems.Add(item);
+                    }
+
+                    // Object names are matched case-sensitively against lowercase suffixes, for
+                    // example "Win32_operatingsystem".
+                    string wmiPrefix = "Win32_";
+                    // Hashtable enumeration order is not defined. When several entries feed the same
+                    // property, which value ends up shown is not fixed.
+                    foreach (AuditFieldValue item in auditItems)
+                    {
+                        if (item.ObjectName == wmiPrefix + "operatingsystem")
+                        {
+                            // Every operatingsystem entry sets OSName, whatever its property, using
+                            // the text before the first '|'. For example, "A|B" gives "A".
+                            int oSNameBreak = item.InstanceName.IndexOf('|');
+                            if (oSNameBreak > -1)
+                            {
+                                this.OSName = item.InstanceName.Remove(oSNameBreak);
+                            }
+                            else
+                            {
+                                this.OSName = item.InstanceName;
+                            }
+                            if (item.PropertyName == "version")
+                            {
+                                this.Version = item.Value;
+                            }
+                            if (item.PropertyName == "servicepackmajorversion")
+                            {
+                                this.ServicePack = item.Value;
+                            }
+                        }
+
+                        // Checked for every object. Any value other than "true" (in any letter case)
+                        // shows as "32 bit".
+                        if (item.PropertyName == "64BitOs")
+                        {
+                            this.OSArchitecture = (string.CompareOrdinal(item.Value.ToUpper(), "TRUE") == 0) ? "64 bit" : "32 bit";
+                        }
+
+                        if (item.ObjectName == wmiPrefix + "processor")
+                        {
+                            // Each pair of adjacent spaces is removed. For example, four spaces leave
+                            // none and three spaces leave one.
+                            this.Processor = item.InstanceName.Replace("  ", string.Empty);
+                        }
+
+                        if (item.ObjectName == wmiPrefix + "computersystem")
+                        {
+                            if (item.PropertyName == "totalphysicalmemory")
+                            {
+                                // long.Parse throws FormatException if the agent sends a value that is
+                                // not a whole number.
+                                this.Memory = string.Format(new ByteFormatter(), "{0:K}", long.Parse(item.Value));
+                            }
+                            if (item.PropertyName == "manufacturer")
+                            {
+                                this.Manufacturer = item.Value;
+                            }
+                            if (item.PropertyName == "model")
+                            {
+                                this.Model = item.Value;
+                            }
+                        }
+
+                        if (item.ObjectName == wmiPrefix + "bios")
+                        {
+                            if (item.PropertyName == "serialnumber")
+                            {
+                                this.SerialNumber = item.Value;
+                            }
+                        }
+
+                        if (item.Namespace == "MellalioCustom")
+                        {
+                            if (item.PropertyName == "LocalIPEndPoint")
+                            {
+                                this.IpAddress = item.Value;
+                            }
+                            if (item.PropertyName == "MellalioVersion")
+                            {
+                                this.AgentVersion = item.Value;
+                            }
+                        }
+                    }
+                }
+                finally
                 {
-                    if (item.ObjectName == wmiPrefix + "operatingsystem")
-                    {
-                        // Every operatingsystem entry sets OSName, whatever its property, using
-                        // the text before the first '|'. For example, "A|B" gives "A".
-                        int oSNameBreak = item.InstanceName.IndexOf('|');
-                        if (oSNameBreak > -1)
-                        {
-                            this.OSName = item.InstanceName.Remove(oSNameBreak);
-                        }
-                        else
-                        {
-                            this.OSName = item.InstanceName;
-                        }
-                        if (item.PropertyName == "version")
-                        {
-                            this.Version = item.Value;
-                        }
-                        if (item.PropertyName == "servicepackmajorversion")
-                        {
-                            this.ServicePack = item.Value;
-                        }
-                    }
-
-                    // Checked for every object. Any value other than "true" (in any letter case)
-                    // shows as "32 bit".
-                    if (item.PropertyName == "64BitOs")
-                    {
-                        this.OSArchitecture = (string.CompareOrdinal(item.Value.ToUpper(), "TRUE") == 0) ? "64 bit" : "32 bit";
-                    }
-
-                    if (item.ObjectName == wmiPrefix + "processor")
-                    {
-                        // Each pair of adjacent spaces is removed. For example, four spaces leave
-                        // none and three spaces leave one.
-                        this.Processor = item.InstanceName.Replace("  ", string.Empty);
-                    }
-
-                    if (item.ObjectName == wmiPrefix + "computersystem")
-                    {
-                        if (item.PropertyName == "totalphysicalmemory")
-                        {
-                            // long.Parse throws FormatException if the agent sends a value that is
-                            // not a whole number.
-                            this.Memory = string.Format(new ByteFormatter(), "{0:K}", long.Parse(item.Value));
-                        }
-                        if (item.PropertyName == "manufacturer")
-                        {
-                            this.Manufacturer = item.Value;
-                        }
-                        if (item.PropertyName == "model")
-                        {
-                            this.Model = item.Value;
-                        }
-                    }
-
-                    if (item.ObjectName == wmiPrefix + "bios")
-                    {
-                        if (item.PropertyName == "serialnumber")
-                        {
-                            this.SerialNumber = item.Value;
-                        }
-                    }
-
-                    if (item.Namespace == "MellalioCustom")
-                    {
-                        if (item.PropertyName == "LocalIPEndPoint")
-                        {
-                            this.IpAddress = item.Value;
-                        }
-                        if (item.PropertyName == "MellalioVersion")
-                        {
-                            this.AgentVersion = item.Value;
-                        }
-                    }
+                    busyAuditing = false;
+                    this.PublishMethod<Device, bool>(() => this.IsAuditing);
                 }
-                busyAuditing = false;
-                this.PublishMethod<Device, bool>(() => this.IsAuditing);
             }
         }
 
