@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
-using System.Threading;
 using System.Threading.Tasks;
 using AlveNix.Mellalio.Core.Agent;
 using AlveNix.Mellalio.Core.Http;
@@ -15,7 +14,6 @@ namespace DorlaRix.Backend.Net
 	/// the agreed key, of three PTypes: "xmlrpc" (RPCHeader, then one XML-RPC document as an HTTP/1.1
 	/// message with MessageId and DeviceId headers), "object" (RPCHeader, then a [Serializable]
 	/// request or response by BinaryFormatter) and "relay" (variable length, relay bytes).
-	/// Sends go one at a time, as the edge's cipher must run in the order the bytes are written.
 	/// </summary>
 	internal class DeviceChannel : IDataHandler
 	{
@@ -24,7 +22,6 @@ namespace DorlaRix.Backend.Net
 		private static readonly PType RelayType = new PType ("relay");
 
 		private readonly TcpEdge edge;
-		private readonly SemaphoreSlim sending = new SemaphoreSlim (1);
 
 		public event Action<XmlRpcIncomingControlMessage> ControlMessage;
 		public event Action<RPCHeader, object> ObjectMessage;
@@ -76,15 +73,10 @@ namespace DorlaRix.Backend.Net
 			ICopyable[] parts = header == null
 				? new ICopyable[] { type, MemBlock.Reference (body) }
 				: new ICopyable[] { type, header, MemBlock.Reference (body) };
-			await sending.WaitAsync ();
-			try {
-				if (edge.IsClosed) {
-					throw new IOException ("The device channel is closed.");
-				}
-				await edge.Send (MemBlock.Concat (parts), lengthVariable);
-			} finally {
-				sending.Release ();
+			if (edge.IsClosed) {
+				throw new IOException ("The device channel is closed.");
 			}
+			await edge.Send (MemBlock.Concat (parts), lengthVariable);
 		}
 
 		public void HandleData (MemBlock b, ISender return_path, PType ptype, object state)
