@@ -31,14 +31,14 @@ namespace AlveNix.UI.Agent.Droid
             base.OnCreate(bundle);
             SetContentView(Resource.Layout.about);
 
-            var tView = FindViewById<TextView>(Resource.Id.aboutWebText);
-            if (tView != null)
+            var textView = FindViewById<TextView>(Resource.Id.aboutWebText);
+            if (textView != null)
             {
                 // Only text that is already a SpannableString is changed; plain text is left as
                 // is.
-                var text = tView.TextFormatted as SpannableString;
+                var text = textView.TextFormatted as SpannableString;
                 if (text != null)
-                    ((ISpannable)tView.TextFormatted).RemoveUnderlines();
+                    text.RemoveUnderlines();
             }
         }
     }

@@ -212,8 +212,7 @@ namespace AlveNix.UI.Agent.Droid
                 Android.Content.PM.PackageManager pm = applicationContext.PackageManager;
                 foreach (var pack in pm.GetInstalledPackages(Android.Content.PM.PackageInfoFlags.MetaData))
                 {
-                    Tuple<string, string> software = new Tuple<string, string>(pack.ApplicationInfo.LoadLabel(pm), pack.VersionName);
-                    yield return software;
+                    yield return new Tuple<string, string>(pack.ApplicationInfo.LoadLabel(pm), pack.VersionName);
                 }
             }
         }

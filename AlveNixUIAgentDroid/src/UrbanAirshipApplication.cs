@@ -8,10 +8,10 @@ using MvvmCross.Platform.Platform;
 
 namespace AlveNix.UI.Agent.Droid
 {
-    [Application]
     /// <summary>
     /// Urban Airship application. Completes initialization and configuration.
     /// </summary>
+    [Application]
     public class UrbanAirshipApplication : Application
     {
         private LocationManager locationManager;
