@@ -62,29 +62,25 @@ namespace DorlaRix.Backend
 
             // The concrete Profile sequence is returned as IEnumerable<IProfile> through interface
             // covariance.
-            IEnumerable<Profile> result = await datastore.DevicesAsync (search, cacheResult);
-
-            return result;
+            return await datastore.DevicesAsync (search, cacheResult);
         }
 
         public async Task<IEnumerable<IAlert>> GetAlertsAsync (IDevice device, bool update)
         {
             Mvx.Trace("GetAlertsAsync called");
 
-            var result = await datastore.Alerts ((Device)device, update);
-            return result;
+            return await datastore.Alerts ((Device)device, update);
         }
 
         public Task<int> GetAlertsUnreadCount (IDevice device)
         {
-            return datastore.UnreadAlertsAync ((Device)device);
+            return datastore.UnreadAlertsAsync ((Device)device);
 
         }
 
         public async Task<IEnumerable<ISoftwareJobComponent>> GetQuickComponents ()
         {
-            var result = await datastore.QuickComponentsAsync ();
-            return result;
+            return await datastore.QuickComponentsAsync ();
         }
 
         public ISoftwareJobComponent GetQuickComponent (string id)

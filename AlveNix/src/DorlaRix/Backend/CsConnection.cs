@@ -1,6 +1,6 @@
 using AlveNix.Mellalio.Core.Communications;
 using AlveNix.Mellalio.Core.XmlRpc;
-using AlveNix.Mellalio.Portable .SystemExtensions;
+using AlveNix.Mellalio.Portable.SystemExtensions;
 using DorlaRix.Backend.Net;
 using System;
 using System.IO;

@@ -82,7 +82,6 @@ namespace DorlaRix.Backend
         public Profile Find(Device device)
         {
             return RecentlyUsed()
-                .Select(profile => profile)
                 .FirstOrDefault(p => p.Contains(device));
         }
 
@@ -92,7 +91,7 @@ namespace DorlaRix.Backend
             return alerts.FirstOrDefault(d => d.Uid == uid);
         }
 
-        public Task<int> UnreadAlertsAync(Device device)
+        public Task<int> UnreadAlertsAsync(Device device)
         {
 
             // A null device counts unread, unresolved alerts across all devices; otherwise only
@@ -117,7 +116,7 @@ namespace DorlaRix.Backend
         {
             // First throws when no job has the id, and quickJobs is null until
             // QuickComponentsAsync has run.
-            return quickJobs.Select(job => job).First(d => d.Id == id);
+            return quickJobs.First(d => d.Id == id);
         }
 
         public async Task UpdateResolvedAlertsAsync()
@@ -262,9 +261,7 @@ namespace DorlaRix.Backend
 
         public async Task<IEnumerable<Alert>> Alerts(Device device, bool update)
         {            
-            Task<List<Alert>> localAlertsTask = db.Table<Alert>().ToListAsync();
-
-            var alertsResult = await localAlertsTask;
+            var alertsResult = await db.Table<Alert>().ToListAsync();
             this.alerts = alertsResult;
 
             ////If the local store is NOT empty and we're only updating resolved alerts, 
@@ -280,9 +277,7 @@ namespace DorlaRix.Backend
                        alertsResult.Where(a => a.DeviceId == device.Id).OrderByDescending(a => a.Triggered);
             }
 
-            Task<monitorAlertDto[]> fetchAlerts = FetchAllAlertsAsync();
-
-            var alerts = await fetchAlerts;
+            var alerts = await FetchAllAlertsAsync();
 
             var apiAlerts = from alert in alerts where alert != null select new Alert(alert);
 
@@ -310,9 +305,7 @@ namespace DorlaRix.Backend
             }      
 
             // Server alerts overwrite local rows with the same key and new ones are inserted.
-            Task insertOrRecplaceAlerts = db.InsertOrReplaceAllWithChildrenAsync(apiAlerts);
-                        
-            await insertOrRecplaceAlerts;
+            await db.InsertOrReplaceAllWithChildrenAsync(apiAlerts);
           
             // The table is read again so the result reflects what the insert-or-replace stored.
             var newAlertsResult = await db.Table<Alert>().ToListAsync();
@@ -369,7 +362,7 @@ namespace DorlaRix.Backend
             }
 
             ////If the device isn't in the recently used list already, then add it
-            IDevice existing = recentlyUsed.SelectMany(p => p, (profileR, device1) => device1).FirstOrDefault(d => d.Id == device.Id);
+            IDevice existing = recentlyUsed.SelectMany(p => p).FirstOrDefault(d => d.Id == device.Id);
 
             if (existing != null)
             {
@@ -379,14 +372,14 @@ namespace DorlaRix.Backend
             device.RecentlyUsed = DateTime.Now;
 
             ////Remove any oldest items in list if there are more than 5 recently used devices already
-            if (recentlyUsed.SelectMany(p => p, (profileR, device1) => device1).Count() == 5)
+            if (recentlyUsed.SelectMany(p => p).Count() == 5)
             {
                 ////Find the oldest item in the list and delete
-                var oldest = recentlyUsed.SelectMany(p => p, (profileR, device1) => device1).Min(d => ((Device)d).RecentlyUsed);
+                var oldest = recentlyUsed.SelectMany(p => p).Min(d => ((Device)d).RecentlyUsed);
 
                 // When several devices share the oldest timestamp, the first one found in list
                 // order is evicted.
-                var oldestDevice = (Device)recentlyUsed.SelectMany(p => p, (profileR, device1) => device1).First(d => DateTime.Equals(((Device)d).RecentlyUsed, oldest));
+                var oldestDevice = (Device)recentlyUsed.SelectMany(p => p).First(d => DateTime.Equals(((Device)d).RecentlyUsed, oldest));
 
                 var oldestProfile = recentlyUsed.First(p => p.Contains(oldestDevice));
 

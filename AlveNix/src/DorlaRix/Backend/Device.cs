@@ -124,9 +124,7 @@ namespace DorlaRix.Backend
                 busyWithUserRequest = true;
 
                 // Get the proxy address.
-                globalSetting[] globalSettings = null;
-                string webservice = null;
-                globalSettings = new AlveNixService((webservice = this.settings.WebServiceDNS), loginSession.Id, string.Empty).getSettings();
+                globalSetting[] globalSettings = new AlveNixService(this.settings.WebServiceDNS, loginSession.Id, string.Empty).getSettings();
                 // Uses the first setting named exactly "Proxy.WebServiceAddress", otherwise the
                 // configured web service address.
                 string proxyHostName = globalSettings.Where(s => string.CompareOrdinal(s.name, "Proxy.WebServiceAddress") == 0).Select(s => s.value).FirstOrDefault() ?? this.settings.WebServiceDNS;
@@ -134,19 +132,18 @@ namespace DorlaRix.Backend
 
                 // Get the tunnel address.
                 tunnelRequestDto tunnelRequest = new tunnelRequestDto { deviceSessionId = new Guid(Session), protocolHeader = "xml_version_1.0.0" };
-                tunnelResponseDto tunnelResponse = await new AlveNixService((webservice = this.settings.WebServiceDNS.ToString()), loginSession.Id, string.Empty).beginGetTunnelAsync(tunnelRequest);
+                tunnelResponseDto tunnelResponse = await new AlveNixService(this.settings.WebServiceDNS, loginSession.Id, string.Empty).beginGetTunnelAsync(tunnelRequest);
                 Uri tunnelUri;
                 if (!Uri.TryCreate("https://" + tunnelResponse.secureTunnelAddress, UriKind.Absolute, out tunnelUri) || tunnelUri.DnsSafeHost.Equals(new Uri("https://127.0.0.1").DnsSafeHost))
                 {
-                    webservice = this.settings.WebServiceDNS.ToString();
-                    tunnelUri = new Uri(webservice, UriKind.Absolute);
+                    tunnelUri = new Uri(this.settings.WebServiceDNS, UriKind.Absolute);
                 }
 
                 // Get VNC password.
-                variableDto[] vars = new AlveNixService((webservice = this.settings.WebServiceDNS.ToString()), loginSession.Id, string.Empty).getVariables();
+                variableDto[] vars = new AlveNixService(this.settings.WebServiceDNS, loginSession.Id, string.Empty).getVariables();
 
                 // Create the connection.
-                connection = new MellalioConnection(proxyHostName, port, tunnelUri.DnsSafeHost, (int)tunnelUri.Port, 1, loginSession, settings).CreateConnection();
+                connection = new MellalioConnection(proxyHostName, port, tunnelUri.DnsSafeHost, tunnelUri.Port, 1, loginSession, settings).CreateConnection();
                 connection.Name = device.description;
                 connection.Disconnected += connection_Disconnected;
                 connection.ShellReceived += ReceivedShellCommand;
@@ -158,7 +155,7 @@ namespace DorlaRix.Backend
                 if(tsAddressVar != null)
                 {
                     // VNC settings are applied after the connection is created but before Login.
-                    connection.VncTunnelDns = tsAddressVar.value; ;
+                    connection.VncTunnelDns = tsAddressVar.value;
                     Mvx.Trace("Setting ts.address: " + connection.VncTunnelDns);
                 }
                 else
@@ -180,7 +177,7 @@ namespace DorlaRix.Backend
                 
                 //Log in.
                 await connection.Login(
-                    new DnsEndPoint(tunnelUri.DnsSafeHost, (int)tunnelUri.Port),
+                    new DnsEndPoint(tunnelUri.DnsSafeHost, tunnelUri.Port),
                     GetSessionId(tunnelResponse));
 
                 await Audit();
@@ -289,7 +286,7 @@ namespace DorlaRix.Backend
         {
             // FromCurrentSynchronizationContext throws InvalidOperationException when the calling
             // thread has no synchronization context, so call this from the UI thread.
-            return (TakeLargeScreenShotInternal(true).ContinueWith(t => UpdateScreentShotFromLarge(t),
+            return (TakeLargeScreenShotInternal(true).ContinueWith(t => UpdateScreenShotFromLarge(t),
                     TaskScheduler.FromCurrentSynchronizationContext()));
         }
 
@@ -298,7 +295,7 @@ namespace DorlaRix.Backend
         /// AggregateException, so the returned task faults too. A non-OK reply gives a null result,
         /// and ScreenShot is then set to null.
         /// </summary>
-        private byte[] UpdateScreentShotFromLarge(Task<byte[]> screenShot)
+        private byte[] UpdateScreenShotFromLarge(Task<byte[]> screenShot)
         {
             if (!screenShot.IsFaulted)
             {
@@ -316,7 +313,7 @@ namespace DorlaRix.Backend
         {
             get
             {
-                return (TakeLargeScreenShotInternal(false).ContinueWith(t => UpdateScreentShotFromLarge(t),
+                return (TakeLargeScreenShotInternal(false).ContinueWith(t => UpdateScreenShotFromLarge(t),
                     TaskScheduler.FromCurrentSynchronizationContext()));
             }
         }
@@ -445,14 +442,12 @@ namespace DorlaRix.Backend
         public async Task<LiveSummaryResponse> GetLiveSummary()
         {
             // The as cast gives null when the reply is of another message type.
-            LiveSummaryResponse returnedMessage = await connection.SendMessageWait(new LiveSummaryRequest()) as LiveSummaryResponse;
-            return returnedMessage;
+            return await connection.SendMessageWait(new LiveSummaryRequest()) as LiveSummaryResponse;
         }
 
         public async Task<TaskManagerResponse> GetTaskManager()
         {
-            TaskManagerResponse returnedMessage = await connection.SendMessageWait(new TaskManagerRequest()) as TaskManagerResponse;
-            return returnedMessage;
+            return await connection.SendMessageWait(new TaskManagerRequest()) as TaskManagerResponse;
         }
 
         private string GetSessionId(tunnelResponseDto tunnelResponse)

@@ -27,7 +27,6 @@ namespace DorlaRix.Backend
 				}
 
 				var content = new StringContent(string.Format("os={0}&ok={1}&token={2}", settings.StatusFiresDeviceType, ok, base64Token));
-				var httpClientHandler = new HttpClientHandler();
 				var httpClient = new HttpClient {Timeout = TimeSpan.FromSeconds(10)};
 
 				HttpResponseMessage response = await httpClient.PostAsync("https://" + settings.GetApiserver + "/api/application/register", content);

@@ -110,11 +110,11 @@ namespace DorlaRix.Backend
 
 	public abstract class SoftwareJobComponentVariable : ISoftwareJobComponentVariable
 	{
-		private componentVariableDto var;
+		private componentVariableDto variable;
 
 		public SoftwareJobComponentVariable(componentVariableDto variable)
 		{
-			var = variable;
+			this.variable = variable;
 		}
 
 		public abstract string NewValueAsString();
@@ -123,7 +123,7 @@ namespace DorlaRix.Backend
 		{
 			get
 			{
-				return var.defaultVal;
+				return variable.defaultVal;
 			}
 		}
 
@@ -131,7 +131,7 @@ namespace DorlaRix.Backend
 		{
 			get
 			{
-				return var.description;
+				return variable.description;
 			}
 		}
 
@@ -139,7 +139,7 @@ namespace DorlaRix.Backend
 		{
 			get
 			{
-				return var.direction;
+				return variable.direction;
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace DorlaRix.Backend
 		{
 			get
 			{
-				return var.name;
+				return variable.name;
 			}
 		}
 
@@ -155,7 +155,7 @@ namespace DorlaRix.Backend
 		{
 			get
 			{
-				return var.type;
+				return variable.type;
 			}
 		}
 	}
