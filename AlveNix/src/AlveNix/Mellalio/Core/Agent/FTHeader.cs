@@ -27,7 +27,7 @@ namespace AlveNix.Mellalio.Core.Agent
 
         public int CopyTo(byte[] dest, int off)
         {
-            System.Array.Copy(DeviceId.ToByteArray(), 0, dest, off, 16);
+            System.Array.Copy(DeviceId.ToByteArray(), 0, dest, off, FTHeader.LENGTH);
 
             return FTHeader.LENGTH;
         }

@@ -16,7 +16,7 @@ namespace AlveNix.Mellalio.Core.Agent
         private int offset;
         private int length;
         private int currentOffset;
-        private int remaingLength;
+        private int remainingLength;
         private int size;
         private bool VarLengthPacket;
         private bool readingSize;
@@ -43,7 +43,7 @@ namespace AlveNix.Mellalio.Core.Agent
             this.offset = offset;
             this.length = length;
             this.currentOffset = offset;
-            this.remaingLength = length;
+            this.remainingLength = length;
             this.readingSize = readingSize;
             this.isNewBuffer = isNewBuffer;
         }
@@ -57,9 +57,9 @@ namespace AlveNix.Mellalio.Core.Agent
                 lock (bufferAllocator)
                 {
                     Reset(bufferAllocator.Buffer,
-                        bufferAllocator.Offset, 4, true, false);
+                        bufferAllocator.Offset, TcpEdge.LENGTH, true, false);
 
-                    bufferAllocator.AdvanceBuffer(4);
+                    bufferAllocator.AdvanceBuffer(TcpEdge.LENGTH);
                 }
             }
 
@@ -69,7 +69,7 @@ namespace AlveNix.Mellalio.Core.Agent
 
                 IAsyncResult ar =
                     toRead.BeginRead(buffer, currentOffset,
-                        Math.Min(remaingLength, bufferAllocator.MaxSize),
+                        Math.Min(remainingLength, bufferAllocator.MaxSize),
                         ReceiveCallback,
                         toRead);
 
@@ -124,12 +124,12 @@ namespace AlveNix.Mellalio.Core.Agent
                     byte[] resultBuffer;
                     bool isNewBufferSet = false;
 
-                    remaingLength -= read;
-                    if (remaingLength == 0)
+                    remainingLength -= read;
+                    if (remainingLength == 0)
                     {
                         if (readingSize)
                         {
-                            resultBuffer = Decrypt(buffer, offset, 4, out resultOffset);
+                            resultBuffer = Decrypt(buffer, offset, TcpEdge.LENGTH, out resultOffset);
                             size = BitConverter.ToInt32(resultBuffer, resultOffset);
                             VarLengthPacket = size < 0;
                             size = Math.Abs(size);
